@@ -1,0 +1,100 @@
+using Janus.Core.Utils;
+using Janus.Core.Models;
+using Janus.Core.Models.Results;
+using Janus.Parsers.PythonPyPi.Parser;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using CommandLine;
+using CommandLine.Text;
+
+using System.Text.Json;
+
+namespace Janus.Parsers.PythonPyPi
+{
+    internal class Program
+    {
+		/// <summary>
+		/// Static so other code can read the parsed options after Main sets them.
+		/// </summary>
+		public static CLIOptions options;
+
+        static int Main(string[] args)
+        {
+            /// Parse Command Line
+            var cliResult = CommandLine.Parser.Default.ParseArguments<CLIOptions>(args);
+
+            // Help or version requests also count as not parsed and exit with -1.
+            if (cliResult.Tag == ParserResultType.NotParsed)
+            {
+                Console.Error.WriteLine("Unable to parse CLI Arguments.");
+                return -1;
+            }
+
+            options = ((Parsed<CLIOptions>)cliResult).Value;
+
+            /// Holds all root dependencies with their metadata
+            var rootResult = new List<DependencyItem>();
+
+            /// Holds all remaining work, including the root dependencies
+            var workQueue = new List<DependencyItem>();
+
+            var maxDepth = options.SearchDepth;
+
+            /// Determine depth to use
+            var totalDepth = maxDepth < 0 ? int.MaxValue : maxDepth;
+
+            /// Add the initial dependencies
+            foreach (var inputDependency in options.InputDependencies)
+            {
+                // Input without a ';' throws on result[1]; extra parts after the second are
+                // ignored.
+                var result = inputDependency.Split(';');
+
+                var parz = new
+                {
+                    Item1 = result[0],
+                    Item2 = result[1],
+                };
+                /// Add the new work queue item
+                workQueue.Add(new DependencyItem
+                {
+                    Identifier = parz.Item1,
+                    Version = parz.Item2,
+                });
+
+                /// add the root item to the depTree
+                rootResult.Add(workQueue.Last());
+            }
+            var currentDepth = 0;
+            // A depth of 0 skips the loop and prints only the root items.
+            while (currentDepth < totalDepth)
+            {
+                List<Tuple<string, string>> parsedPackages = new List<Tuple<string, string>>();
+                /// Should theoretically only be needed if the nodes are not already in the DB
+                foreach (var item in workQueue)
+                {
+                    parsedPackages.Add(new Tuple<string, string>(item.Identifier, item.Version));
+                }
+                var depGraphResult = PyPIParser.ParseDependencies(parsedPackages);
+
+                /// Ensure all the items were added to the PackageURL DB
+                if (depGraphResult.Success == false)
+                {
+                    System.Console.Error.WriteLine($"Failed to fetch dependency graph of depth {currentDepth} for some node(s) in the queue, error: {depGraphResult.Error}");
+                    break;
+                }
+
+                // The queue becomes the new level, so the printed result is the last fetched
+                // level, not rootResult.
+                workQueue = depGraphResult.Item;
+
+                currentDepth++;
+            }
+            // Parents and Dependencies link both ways, so serializing may fail on the cycle.
+            System.Console.WriteLine(JsonSerializer.Serialize(workQueue, new JsonSerializerOptions { WriteIndented = true }));
+
+            return 0;
+        }
+    }
+}

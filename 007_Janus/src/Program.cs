@@ -1,0 +1,108 @@
+using System;
+using System.Collections.Generic;
+using Janus.Core.Exporters;
+using Janus.Core.Importers;
+using Janus.Core.Interfaces;
+using Janus.Core.Models;
+using Janus.Core.Models.Results;
+
+namespace Janus { 
+    class Program {
+        static void Main(string[] args)
+        {
+            Console.WriteLine("HELLO JANUS!");
+
+            DependencyItem d1 = new DependencyItem() { Id = "A" };
+            d1.License = "MIT";
+            DependencyItem d2 = new DependencyItem() { Id = "B" };
+            d2.License = "Apache2.0";
+            DependencyItem d3 = new DependencyItem() { Id = "C" };
+            d3.License = "GPL2";
+            DependencyItem d4 = new DependencyItem() { Id = "D" };
+            DependencyItem d5 = new DependencyItem() { Id = "E" };
+
+            d1.Dependencies.Add(d2);
+            d1.Dependencies.Add(d3);
+            d3.Dependencies.Add(d5);
+            
+            d2.Dependencies.Add(d4);
+            // C is now reachable through both A and B, so the tree is a graph with a shared node,
+            // not a strict tree.
+            d2.Dependencies.Add(d3);
+            
+            
+            ProjectItem p = new ProjectItem();
+            p.Name = "Dummy project";
+            p.Path = "asd";
+            p.LanguageVersion = "7";
+            p.Language = "C#";
+            p.Dependencies.Add(d1);
+            
+            
+            IList<ProjectItem> l = new List<ProjectItem>();
+
+            // The same project instance is added five times, so the export holds five references
+            // to one object.
+            for (int i = 0; i < 5; ++i)
+            {
+                l.Add(p);
+            }
+            
+            Console.WriteLine("SERIALIZE!");
+            
+            // The cast to IExporter picks the interface's ExportData overload that takes a file
+            // name.
+            ExportResult a = ((IExporter)JsonExporter.Instance).ExportData(l, "jsonoutput.json");
+           
+            Console.WriteLine(a.ExportData);
+            
+            Console.WriteLine("DESERIALIZE!");
+            
+            IImporter imp = JsonImporter.Instance;
+            // The import reads the string returned by the export, not the written file, so the
+            // file is never read back here.
+            ImportResult<DataSerializationWrapper> wo = imp.ImportWrapperFromString(a.ExportData);
+
+            // A null data type means the type of the payload is unknown, so no typed import is
+            // attempted.
+            if (wo.Result.DataType == null)
+            {
+                Console.WriteLine("NULL DATATYPE LOADED!");
+                return;
+            }
+
+            // The type name is compared as a string, so the check matches only the exact full name
+            // of the concrete List type; a payload naming IList or an array falls through to the
+            // unknown branch.
+            if (wo.Result.DataType == new List<DependencyItem>().GetType().ToString())
+            {
+
+                ImportResult<IList<DependencyItem>> o = imp.ImportData<IList<DependencyItem>>(wo.Result);
+                foreach (DependencyItem di in o.Result)
+                {
+                    Console.WriteLine(di.PrintPretty());
+                }
+            }
+            else if (wo.Result.DataType == new List<ProjectItem>().GetType().ToString())
+            {
+
+                ImportResult<IList<ProjectItem>> o = imp.ImportData<IList<ProjectItem>>(wo.Result);
+                string aaa= TextExporter.Instance.ExportData(o.Result).ExportData;
+            }
+            else if (wo.Result.DataType == new List<SolutionItem>().GetType().ToString())
+            {
+
+                ImportResult<IList<SolutionItem>> o = imp.ImportData<IList<SolutionItem>>(wo.Result);
+                foreach (SolutionItem di in o.Result)
+                {
+                    Console.WriteLine(di.PrintPretty());
+                }
+            }
+            else
+            {
+
+                Console.WriteLine("UNKNOWN DATATYPE LOADED!");
+            }
+        }
+    }
+}
