@@ -5,6 +5,7 @@ using Janus.Core.Importers;
 using Janus.Core.Interfaces;
 using Janus.Core.Models;
 using Janus.Core.Models.Results;
+using ExportResult = Janus.Core.Models.Results.ExportResult;
 
 namespace Janus { 
     class Program {
@@ -21,14 +22,14 @@ namespace Janus {
             DependencyItem d4 = new DependencyItem() { Id = "D" };
             DependencyItem d5 = new DependencyItem() { Id = "E" };
 
-            d1.Dependencies.Add(d2);
-            d1.Dependencies.Add(d3);
-            d3.Dependencies.Add(d5);
+            d1.Dependencies.Add(new DependencyEdge() { Parent = d1, Link = d2 });
+            d1.Dependencies.Add(new DependencyEdge() { Parent = d1, Link = d3 });
+            d3.Dependencies.Add(new DependencyEdge() { Parent = d3, Link = d5 });
             
-            d2.Dependencies.Add(d4);
+            d2.Dependencies.Add(new DependencyEdge() { Parent = d2, Link = d4 });
             // C is now reachable through both A and B, so the tree is a graph with a shared node,
             // not a strict tree.
-            d2.Dependencies.Add(d3);
+            d2.Dependencies.Add(new DependencyEdge() { Parent = d2, Link = d3 });
             
             
             ProjectItem p = new ProjectItem();
@@ -36,7 +37,7 @@ namespace Janus {
             p.Path = "asd";
             p.LanguageVersion = "7";
             p.Language = "C#";
-            p.Dependencies.Add(d1);
+            p.Dependencies.Add(new DependencyEdge() { Link = d1 });
             
             
             IList<ProjectItem> l = new List<ProjectItem>();
@@ -80,7 +81,7 @@ namespace Janus {
                 ImportResult<IList<DependencyItem>> o = imp.ImportData<IList<DependencyItem>>(wo.Result);
                 foreach (DependencyItem di in o.Result)
                 {
-                    Console.WriteLine(di.PrintPretty());
+                    Console.WriteLine(di.PrintPretty("", true));
                 }
             }
             else if (wo.Result.DataType == new List<ProjectItem>().GetType().ToString())
@@ -95,7 +96,7 @@ namespace Janus {
                 ImportResult<IList<SolutionItem>> o = imp.ImportData<IList<SolutionItem>>(wo.Result);
                 foreach (SolutionItem di in o.Result)
                 {
-                    Console.WriteLine(di.PrintPretty());
+                    Console.WriteLine(di.PrintPretty("", true));
                 }
             }
             else

@@ -196,7 +196,7 @@ namespace Janus.Analyzers.CircularDependency
                         AnalyzerName = GetType().Name,
                         AnalyzerVersion = Assembly.GetEntryAssembly().GetName().Version,
                         AnalyzerCondition = "Cycle",
-                        InformationType = AnnotationInfoItem.InformationLevel.Error,
+                        InformationType = AnnotationInfoItem.InformationLevel.Err,
                         Text = info
                     });
                 }

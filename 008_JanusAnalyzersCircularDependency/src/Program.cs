@@ -143,7 +143,7 @@ namespace Janus.Analyzers.CircularDependency
             DataWorker.Print(new List<DependencyItem>() { A, B, C, D, E },
                 new CLIOptionsCoreBase()
                 {
-                    OutputType = Core.Enums.EOutputType.Json // Just for printing test
+                    OutputType = Core.Enums.EOutputType.JSON // Just for printing test
                 });
         }
     }

@@ -17,7 +17,7 @@ namespace Janus.Analyzers.Counter
         [Option(
             't',
             "outputType",
-            Default = EOutputType.TEXT,
+            Default = EOutputType.Text,
             HelpText = "Type of the output data. Supported types: \"Text\""
         )]
         public EOutputType OutputType { get; set; }

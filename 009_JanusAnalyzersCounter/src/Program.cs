@@ -26,7 +26,7 @@ namespace Janus.Analyzers.Counter
             _options = opts;
 
             //Check the output type
-            if (opts.OutputType != EOutputType.TEXT)
+            if (opts.OutputType != EOutputType.Text)
             {
                 Console.Error.WriteLine($"Unsupported option to print, \"{opts.OutputType}\" not available!");
                 return;
@@ -89,7 +89,7 @@ namespace Janus.Analyzers.Counter
             {
                 // The earlier check guarantees TEXT here, so the else branch exists only as a
                 // guard.
-                if (opts.OutputType == EOutputType.TEXT)
+                if (opts.OutputType == EOutputType.Text)
                 {
                     PrintResultText(result, opts.OutputFile);
                 } 

@@ -229,7 +229,7 @@ namespace Janus.Analyzers.KeyValue
                                 AnalyzerName = this.GetType().Name,
                                 AnalyzerVersion = Assembly.GetEntryAssembly().GetName().Version,
                                 AnalyzerCondition = $"{searchPattern.Item1}={searchPattern.Item2}",
-                                InformationType = AnnotationInfoItem.InformationLevel.INFO,
+                                InformationType = AnnotationInfoItem.InformationLevel.Info,
                                 Text = "Match found!"
                             });
 
@@ -242,7 +242,7 @@ namespace Janus.Analyzers.KeyValue
                                 AnalyzerName = this.GetType().Name,
                                 AnalyzerVersion = Assembly.GetEntryAssembly().GetName().Version,
                                 AnalyzerCondition = $"{searchPattern.Item1}={searchPattern.Item2}",
-                                InformationType = AnnotationInfoItem.InformationLevel.INFO,
+                                InformationType = AnnotationInfoItem.InformationLevel.Info,
                                 Text = "Match found!"
                             });
 

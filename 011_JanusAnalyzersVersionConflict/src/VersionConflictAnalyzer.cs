@@ -239,7 +239,7 @@ namespace Janus.Analyzers.VersionConflict
                             AnalyzerName = this.GetType().Name,
                             AnalyzerVersion = Assembly.GetEntryAssembly().GetName().Version,
                             AnalyzerCondition = "Version conflict",
-                            InformationType = AnnotationInfoItem.InformationLevel.Warning,
+                            InformationType = AnnotationInfoItem.InformationLevel.Warn,
                             Text = annotationMessage
                         });
                     }

@@ -249,16 +249,16 @@ namespace Janus.Parsers.DotnetCoreNuget {
                 // yields an empty VersionLimits list.
                 if (item.VersionRange.HasLowerBound) {
                     if (item.VersionRange.IsMinInclusive) {
-                        dependencyEdge.VersionLimits.Add(new VersionLimit() { RequiredVersion = item.VersionRange.MinVersion.ToString(), LimitSymbol = VersionLimit.OperatorType.GreaterEqual });
+                        dependencyEdge.VersionLimits.Add(new VersionLimit() { RequiredVersion = item.VersionRange.MinVersion.ToString(), LimitSymbol = VersionLimit.OperatorType.GreaterOrEqual });
                     } else {
-                        dependencyEdge.VersionLimits.Add(new VersionLimit() { RequiredVersion = item.VersionRange.MinVersion.ToString(), LimitSymbol = VersionLimit.OperatorType.GreaterThan });
+                        dependencyEdge.VersionLimits.Add(new VersionLimit() { RequiredVersion = item.VersionRange.MinVersion.ToString(), LimitSymbol = VersionLimit.OperatorType.Greater });
                     }
                 }
                 if (item.VersionRange.HasUpperBound) {
                     if (item.VersionRange.IsMaxInclusive) {
-                        dependencyEdge.VersionLimits.Add(new VersionLimit() { RequiredVersion = item.VersionRange.MaxVersion.ToString(), LimitSymbol = VersionLimit.OperatorType.LessEqual });
+                        dependencyEdge.VersionLimits.Add(new VersionLimit() { RequiredVersion = item.VersionRange.MaxVersion.ToString(), LimitSymbol = VersionLimit.OperatorType.LowerOrEqual });
                     } else {
-                        dependencyEdge.VersionLimits.Add(new VersionLimit() { RequiredVersion = item.VersionRange.MaxVersion.ToString(), LimitSymbol = VersionLimit.OperatorType.LessThan });
+                        dependencyEdge.VersionLimits.Add(new VersionLimit() { RequiredVersion = item.VersionRange.MaxVersion.ToString(), LimitSymbol = VersionLimit.OperatorType.Lower });
                     }
                 }
                 results.Add(dependencyEdge);

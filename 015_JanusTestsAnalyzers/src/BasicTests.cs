@@ -1,10 +1,9 @@
 using Janus.Core.Interfaces;
 using Janus.Core.Models;
-using Janus.Core.Models.Datasets;
-using Janus.Core.Models.Datasets.Njsscan;
-using Janus.Core.Models.NpmLock;
 using Janus.Core.Models.Results;
+using AnalysisResult = Janus.Core.Models.Results.AnalysisResult;
 using Moq;
+using System.Collections.Generic;
 using Xunit;
 
 namespace Janus.Tests.Analyzers
@@ -15,7 +14,7 @@ namespace Janus.Tests.Analyzers
         public void OperationSuccessfulTrue()
         {
             // Assemble
-            var dependenciesToAnalyze = new DependencyItem();
+            var dependenciesToAnalyze = new List<DependencyItem>();
             var _ian = new Mock<IAnalyzer>();
             // Moq answers only a call whose argument equals this instance; in Moq's default loose
             // mode any other argument gets null back, so the assertion would throw instead of
@@ -34,7 +33,7 @@ namespace Janus.Tests.Analyzers
         public void AnalysisWithResult()
         {
             // Assemble
-            var dependenciesToAnalyze = new DependencyItem();
+            var dependenciesToAnalyze = new List<DependencyItem>();
             // The same variable feeds both the setup and the assertion, so the exact wording only
             // needs to stay consistent within this test.
             var expectedResult = "Matching depdendencies 2";
@@ -56,7 +55,7 @@ namespace Janus.Tests.Analyzers
             // Assemble
             var problematicDependency1 = new DependencyItem { Id = "Problematic1" };
             var problematicDependency2 = new DependencyItem { Id = "Problematic2" };
-            var dependenciesToAnalyze = new DependencyItem();
+            var dependenciesToAnalyze = new List<DependencyItem>();
             var expectedResult = "Matching depdendencies 2";
             var _ian = new Mock<IAnalyzer>();
             // The setup is keyed to dependenciesToAnalyze alone, so the result is the same
@@ -76,7 +75,7 @@ namespace Janus.Tests.Analyzers
         public void OperationSuccessfulFalse()
         {
             // Assemble
-            var dependenciesToAnalyze = new DependencyItem();
+            var dependenciesToAnalyze = new List<DependencyItem>();
             var _ian = new Mock<IAnalyzer>();
             // OperationSuccessful is set explicitly so the false case does not rest on the
             // property's default value.

@@ -7,15 +7,13 @@ using Janus.Core.Enums;
 using Janus.Core.Interfaces;
 using Janus.Core.Models;
 using Janus.Core.Models.Results;
+using ExportResult = Janus.Core.Models.Results.ExportResult;
 using Janus.Core.Utils;
 using GiGraph.Dot.Entities.Graphs;
 using GiGraph.Dot.Extensions;
 using GiGraph.Dot.Entities.Nodes;
 using GiGraph.Dot.Types.Nodes;
-using GiGraph.Dot.Types.EscapeString;
-using GiGraph.Dot.Types.Colors;
 using GiGraph.Dot.Entities.Edges;
-using GiGraph.Dot.Output.Options;
 
 namespace Janus.Core.Exporters
 {

@@ -3,6 +3,7 @@ using System.IO;
 using Janus.Core.Interfaces;
 using Janus.Core.Models;
 using Janus.Core.Models.Results;
+using ExportResult = Janus.Core.Models.Results.ExportResult;
 using Newtonsoft.Json;
 
 namespace Janus.Core.Exporters

@@ -4,6 +4,7 @@ using System.IO;
 using Janus.Core.Interfaces;
 using Janus.Core.Models;
 using Janus.Core.Models.Results;
+using ExportResult = Janus.Core.Models.Results.ExportResult;
 
 namespace Janus.Core.Exporters
 {

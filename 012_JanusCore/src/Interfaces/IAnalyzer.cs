@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using Janus.Core.Models;
 using Janus.Core.Models.Results;
+using AnalysisResult = Janus.Core.Models.Results.AnalysisResult;
 
 namespace Janus.Core.Interfaces
 {

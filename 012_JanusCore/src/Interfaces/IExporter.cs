@@ -1,6 +1,7 @@
 using Janus.Core.Exporters;
 using Janus.Core.Models;
 using Janus.Core.Models.Results;
+using ExportResult = Janus.Core.Models.Results.ExportResult;
 
 namespace Janus.Core.Interfaces
 {

@@ -164,22 +164,22 @@ namespace Janus.Parsers.PythonPyPi.Parser
                 if (raw.StartsWith(">="))
                 {
                     raw = raw.Remove(0, 2);
-                    versionLimit.LimitSymbol = VersionLimit.OperatorType.GreaterThanEqualTo;
+                    versionLimit.LimitSymbol = VersionLimit.OperatorType.GreaterOrEqual;
                 } 
                 else if (raw.StartsWith("<="))
                 {
                     raw = raw.Remove(0, 2);
-                    versionLimit.LimitSymbol = VersionLimit.OperatorType.LessThanEqualTo;
+                    versionLimit.LimitSymbol = VersionLimit.OperatorType.LowerOrEqual;
                 } 
                 else if (raw.StartsWith("=="))
                 {
                     raw = raw.Remove(0, 2);
-                    versionLimit.LimitSymbol = VersionLimit.OperatorType.EqualTo;
+                    versionLimit.LimitSymbol = VersionLimit.OperatorType.Equal;
                 }
                 else if (raw.StartsWith("~="))
                 {
                     raw = raw.Remove(0, 2);
-                    versionLimit.LimitSymbol = VersionLimit.OperatorType.Nearly;
+                    versionLimit.LimitSymbol = VersionLimit.OperatorType.Compatible;
                 }
                 else if (raw.StartsWith("!="))
                 {
@@ -189,12 +189,12 @@ namespace Janus.Parsers.PythonPyPi.Parser
                 else if (raw.StartsWith(">"))
                 {
                     raw = raw.Remove(0, 1);
-                    versionLimit.LimitSymbol = VersionLimit.OperatorType.GreaterThan;
+                    versionLimit.LimitSymbol = VersionLimit.OperatorType.Greater;
                 }
                 else if (raw.StartsWith("<"))
                 {
                     raw = raw.Remove(0, 1);
-                    versionLimit.LimitSymbol = VersionLimit.OperatorType.LessThan;
+                    versionLimit.LimitSymbol = VersionLimit.OperatorType.Lower;
                 }
                 else
                     continue;                    
