@@ -89,6 +89,7 @@ namespace Janus {
 
                 ImportResult<IList<ProjectItem>> o = imp.ImportData<IList<ProjectItem>>(wo.Result);
                 string aaa= TextExporter.Instance.ExportData(o.Result).ExportData;
+                Console.WriteLine(aaa);
             }
             else if (wo.Result.DataType == new List<SolutionItem>().GetType().ToString())
             {

@@ -36,12 +36,12 @@ namespace Janus.Analyzers.CircularDependency
                     return;
                 }
 
-                dataWrapper = JsonImporter.Instance.ImportWrapperFromFile(opts.InputFile, false);
+                dataWrapper = JsonImporter.Instance.ImportWrapperFromFile(opts.InputFile, opts.ForceImport);
             }
             else
             {
                 // When no input file is given, the wrapper JSON is read from standard input.
-                dataWrapper = JsonImporter.Instance.ImportWrapperFromStream(Console.In, false);
+                dataWrapper = JsonImporter.Instance.ImportWrapperFromStream(Console.In, opts.ForceImport);
             }
 
             if (!dataWrapper.OperationSuccessful)

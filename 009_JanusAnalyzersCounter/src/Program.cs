@@ -48,12 +48,12 @@ namespace Janus.Analyzers.Counter
                 }
 
                 //Get the wrapper from the file
-                importWrapper = JsonImporter.Instance.ImportWrapperFromFile(opts.InputFile, false);
+                importWrapper = JsonImporter.Instance.ImportWrapperFromFile(opts.InputFile, opts.ForceImport);
             }
             else
             {
                 //Get the wrapper from the stream
-                importWrapper = JsonImporter.Instance.ImportWrapperFromStream(Console.In, false);
+                importWrapper = JsonImporter.Instance.ImportWrapperFromStream(Console.In, opts.ForceImport);
             }
 
             //Process the data

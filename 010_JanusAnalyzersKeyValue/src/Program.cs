@@ -56,11 +56,11 @@ namespace Janus.Analyzers.KeyValue
                     Console.Error.WriteLine("ERROR: File does not exist! (Path: " + opts.InputFile +")");
                     return;
                 }
-                importResult = Janus.Core.Importers.JsonImporter.Instance.ImportWrapperFromFile(opts.InputFile, false);
+                importResult = Janus.Core.Importers.JsonImporter.Instance.ImportWrapperFromFile(opts.InputFile, opts.ForceImport);
             }
             else
             {
-                importResult = Janus.Core.Importers.JsonImporter.Instance.ImportWrapperFromStream(Console.In,false);
+                importResult = Janus.Core.Importers.JsonImporter.Instance.ImportWrapperFromStream(Console.In, opts.ForceImport);
             }
 
             if (!importResult.OperationSuccessful)

@@ -32,8 +32,8 @@ namespace Janus.Analyzers.VersionConflict
             }
 
             var importResult = opts.InputFile != null ?
-                JsonImporter.Instance.ImportWrapperFromFile(opts.InputFile):
-                JsonImporter.Instance.ImportWrapperFromStream(Console.In);
+                JsonImporter.Instance.ImportWrapperFromFile(opts.InputFile, opts.ForceImport):
+                JsonImporter.Instance.ImportWrapperFromStream(Console.In, opts.ForceImport);
 
             // On a failed import each error is printed and nothing is written to standard output.
             if (!importResult.OperationSuccessful)

@@ -198,8 +198,8 @@ namespace Janus.Analyzers.VersionConflict
 
         private void AnalyzeDependency(DependencyItem dependency)
         {
-            // Grouping is by Id alone; two items sharing an Id count as conflicting even if their
-            // Version strings are equal.
+            // Grouping is by Id alone; FinalizeAnalysis flags a group only when its Version strings
+            // differ.
             if (componentToVersionsMap.TryGetValue(dependency.Id, out var equalComponents))
             {
                 // Contains uses DependencyItem equality, so the same item reached along several
@@ -219,18 +219,19 @@ namespace Janus.Analyzers.VersionConflict
 
 
         /// <summary>
-        /// Each conflicting item gets one warning naming all versions, its own included; for
-        /// versions 1.0 and 2.0 both read "Conflict with 1.0, 2.0". Calling this again adds the
-        /// warnings a second time.
+        /// Each item of an id reached in more than one version gets one warning naming each version
+        /// once, its own included; for versions 1.0 and 2.0 both read "Conflict with 1.0, 2.0".
+        /// Calling this again adds the warnings a second time.
         /// </summary>
         public void FinalizeAnalysis()
         {
             foreach (var saved in componentToVersionsMap.Values)
             {
-                if (saved.Count > 1)
+                // Versions appear in the order the walk first reached each item.
+                var versions = saved.Select(x => x.Version).Distinct().ToList();
+                if (versions.Count > 1)
                 {
-                    // Versions appear in the order the walk first reached each item.
-                    var annotationMessage = "Conflict with " + string.Join(", ", saved.Select(x => x.Version));
+                    var annotationMessage = "Conflict with " + string.Join(", ", versions);
                     //add annotation to all
                     foreach (var duplicity in saved)
                     {

@@ -8,7 +8,7 @@ namespace Janus.Core.Models
     /// Node of the package graph. The constructor fills every collection, so loops over them need
     /// no null checks.
     /// </summary>
-    public class DependencyItem : IComponentItem
+    public class DependencyItem : IComponentItem, IComparable<DependencyItem>
     {
         public DependencyItem()
         {
@@ -145,6 +145,17 @@ namespace Janus.Core.Models
         public override string ToString()
         {
             return $"Id: {Id}, Name: {Name}, Version: {Version}, Direct dependencies: {Dependencies.Count}";
+        }
+
+        /// <summary>
+        /// Orders items by Id, then by Version, both compared as ordinal text.
+        /// </summary>
+        public int CompareTo(DependencyItem other)
+        {
+            if (other == null)
+                return 1;
+            var byId = string.CompareOrdinal(Id, other.Id);
+            return byId != 0 ? byId : string.CompareOrdinal(Version, other.Version);
         }
     }
 }
