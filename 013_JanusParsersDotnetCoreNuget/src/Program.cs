@@ -196,10 +196,11 @@ namespace Janus.Parsers.DotnetCoreNuget {
                     var oneCrawledItem = subDependency.Link;
                     // Create sub dependency
                     var keyTmp = new Tuple<string, string>(oneCrawledItem.Id, oneCrawledItem.Version);
-                    // Sub-dependencies whose key is already cached are not added to
-                    // current.Dependencies, so an edge to a package seen earlier is left out of
-                    // this node's list.
-                    if (!_cachedDependencies.ContainsKey(keyTmp)) {
+                    // A sub-dependency whose key is already cached keeps its edge, which GetDependencies
+                    // pointed at the cached item, and is not crawled again.
+                    if (_cachedDependencies.ContainsKey(keyTmp)) {
+                        current.Dependencies.Add(subDependency);
+                    } else {
                         var subItemAlreadyInQueue = toBeCrawled
                             .Where(o => { return o.Id == oneCrawledItem.Id && o.Version == oneCrawledItem.Version; });
                         // Reusing the queued instance makes both parents point at one shared item

@@ -13,7 +13,7 @@ namespace Janus.Parsers.DotnetCoreNuget.Parser {
         }
 
         public static SolutionItem ParseSolution(string solutionPath) {
-            var res = SolutionFile.Parse(solutionPath);
+            var res = SolutionFile.Parse(Path.GetFullPath(solutionPath));
             var solution = new SolutionItem(solutionPath) {
                 Language = "C#",
             };
