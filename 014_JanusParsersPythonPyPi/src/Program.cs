@@ -26,8 +26,8 @@ namespace Janus.Parsers.PythonPyPi
         public int SearchDepth { get; set; }
 
         /// <summary>
-        /// This value is not read in the shown code; metadata lookups go to the fixed pypi.org JSON
-        /// endpoint.
+        /// Handed to pipgrip as its index URL; metadata lookups go to the JSON API on the same
+        /// scheme, host and port.
         /// </summary>
         [Option('r', "repositoryUrl", Default = "https://pypi.org/simple", HelpText = "PyPI repository URL")]
         public string RepositoryURL { get; set; }

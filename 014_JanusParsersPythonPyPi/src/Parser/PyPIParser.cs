@@ -129,7 +129,7 @@ namespace Janus.Parsers.PythonPyPi.Parser
                 item.License = String.IsNullOrEmpty(packageData.info.license) ? null : packageData.info.license;
                 item.Link = packageData.info.release_url;
                 // Null when the release has no source distribution.
-                item.PackageDownloadLink = packageData.urls.Where(x => x.packagetype == "source").FirstOrDefault()?.url;
+                item.PackageDownloadLink = packageData.urls.Where(x => x.packagetype == "sdist").FirstOrDefault()?.url;
 
                 var keyTuple = new Tuple<string, string>(item.Id, item.Version);
                 _cachedDependencies[keyTuple] = item;

@@ -59,7 +59,7 @@ namespace Janus.Parsers.PythonPyPi.PyPIAPI
         }
 
         /// <summary>
-        /// Compared with "source" to choose the source distribution download link.
+        /// Compared with "sdist" to choose the source distribution download link.
         /// </summary>
         public string packagetype { get; set; }
         public string url { get; set; }

@@ -51,6 +51,15 @@ namespace Janus.Parsers.PythonPyPi.PyPIAPI
             // deserializes into PyPIDepTreeItem.
             startInfo.ArgumentList.Add("--tree");
             startInfo.ArgumentList.Add("--json");
+            // The index, cache and depth options are pipgrip's own, handed on as given.
+            startInfo.ArgumentList.Add("--index-url");
+            startInfo.ArgumentList.Add(Program.options.RepositoryURL);
+            if (Program.options.DisableCacheDir)
+            {
+                startInfo.ArgumentList.Add("--no-cache-dir");
+            }
+            startInfo.ArgumentList.Add("--max-depth");
+            startInfo.ArgumentList.Add(Program.options.SearchDepth.ToString());
             foreach (var package in packages)
             {
                 // Each argument becomes "id==version", for example "requests==2.25.1".
@@ -116,14 +125,14 @@ namespace Janus.Parsers.PythonPyPi.PyPIAPI
         }
 
         /// <summary>
-        /// Fetches release metadata from the JSON API for an exact id and version.
+        /// Fetches release metadata from the JSON API for an exact id and version, on the scheme,
+        /// host and port of the repository URL that the resolver used.
         /// </summary>
         public GenericResult<PyPIMetadataRoot> GetPackageMetadata(string id, string version)
         {
             var result = new GenericResult<PyPIMetadataRoot>();
 
-            // Always queries pypi.org, whatever repository URL was given.
-            var Url = "https://pypi.org/pypi/" + id + "/" + version + "/json";
+            var Url = new Uri(Program.options.RepositoryURL).GetLeftPart(UriPartial.Authority) + "/pypi/" + id + "/" + version + "/json";
 
             var data = string.Empty;
             var request = (HttpWebRequest)WebRequest.Create(Url);
