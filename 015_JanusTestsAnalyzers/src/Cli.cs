@@ -14,7 +14,7 @@ namespace Janus.Tests.Analyzers
     /// </summary>
     public static class Cli
     {
-        public record Output(int ExitCode, string Out, string Err);
+        public record Output(string Out, string Err);
 
         public static Output Run(string program, IEnumerable<string> args, string stdin = null,
             string workDir = null, IDictionary<string, string> env = null)
@@ -38,7 +38,7 @@ namespace Janus.Tests.Analyzers
             process.StandardInput.Close();
             var output = process.StandardOutput.ReadToEnd();
             process.WaitForExit();
-            return new Output(process.ExitCode, output, err.Result);
+            return new Output(output, err.Result);
         }
 
         public static Output Run(string program, params string[] args) => Run(program, (IEnumerable<string>)args);
