@@ -4,6 +4,7 @@ using Janus.Core.Utils;
 using Janus.Parsers.DotnetCoreNuget.NugetAPI;
 using Janus.Parsers.DotnetCoreNuget.Parser;
 using NuGet.Protocol.Core.Types;
+using NuGet.Versioning;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -133,9 +134,9 @@ namespace Janus.Parsers.DotnetCoreNuget {
         /// <returns></returns>
         static async Task<DependencyItem> ProcessInputDependency(string dependencyInfo, int depth = -1) {
             // Input must be exactly "<id>;<version>", e.g. "Newtonsoft.Json;12.0.3" splits into
-            // two parts; any other count is rejected.
+            // two parts; any other count, or a version NuGet cannot read, is rejected.
             var split = dependencyInfo.Split(";");
-            if (split.Length != 2) {
+            if (split.Length != 2 || !NuGetVersion.TryParse(split[1], out _)) {
                 Console.Error.WriteLine($"Error: Wrong dependency info format provided, problem is with the: \"{dependencyInfo}\" (Skipping ...)");
                 return null;
             }
@@ -174,44 +175,47 @@ namespace Janus.Parsers.DotnetCoreNuget {
         /// <param name="depth">Maximum search depth, 1 will not search anything.</param>
         private static async Task CrawlSubDependeciesForDependency(DependencyItem dependencyToBeCrawled, string frameworkVersion, int depth = -1) {
             var toBeCrawled = new Queue<DependencyItem>();
-            var currentDepth = 0; 
+            var currentDepth = 1;
             toBeCrawled.Enqueue(dependencyToBeCrawled);
-            // currentDepth counts dequeued items, not tree levels, so a depth of 3 allows three
-            // lookups in total, whatever their level.
+            // currentDepth is the tree level of the queued items, the crawled item being level 1, so a
+            // depth of 3 reaches the sub-dependencies of its direct dependencies.
             while (toBeCrawled.Any() && (currentDepth < depth || depth == -1)) {
-                var current = toBeCrawled.Dequeue();
-                var key = new Tuple<string, string>(current.Id, current.Version);
-                // A package already seen (from any root) is not looked up again; the root only
-                // takes over the cached item's dependency list.
-                if (_cachedDependencies.ContainsKey(key)) {
-                    dependencyToBeCrawled.Dependencies = _cachedDependencies[key].Dependencies;
-                    continue;
-                } else {
-                    // Caching before the lookup keeps cyclic or repeated dependencies from being
-                    // crawled twice.
-                    _cachedDependencies[key] = current;
-                }
-                var dependencies = await GetDependencies(current, frameworkVersion, _nugetWrapper);
-                foreach (var subDependency in dependencies) {
-                    var oneCrawledItem = subDependency.Link;
-                    // Create sub dependency
-                    var keyTmp = new Tuple<string, string>(oneCrawledItem.Id, oneCrawledItem.Version);
-                    // A sub-dependency whose key is already cached keeps its edge, which GetDependencies
-                    // pointed at the cached item, and is not crawled again.
-                    if (_cachedDependencies.ContainsKey(keyTmp)) {
-                        current.Dependencies.Add(subDependency);
+                // Only the items queued so far are of this level; what they add waits for the next.
+                for (var levelSize = toBeCrawled.Count; levelSize > 0; levelSize--) {
+                    var current = toBeCrawled.Dequeue();
+                    var key = new Tuple<string, string>(current.Id, current.Version);
+                    // A package already seen (from any root) is not looked up again; the root only
+                    // takes over the cached item's dependency list.
+                    if (_cachedDependencies.ContainsKey(key)) {
+                        dependencyToBeCrawled.Dependencies = _cachedDependencies[key].Dependencies;
+                        continue;
                     } else {
-                        var subItemAlreadyInQueue = toBeCrawled
-                            .Where(o => { return o.Id == oneCrawledItem.Id && o.Version == oneCrawledItem.Version; });
-                        // Reusing the queued instance makes both parents point at one shared item
-                        // instead of two copies.
-                        if (subItemAlreadyInQueue.Any()) {
-                            subDependency.Link = subItemAlreadyInQueue.First();
+                        // Caching before the lookup keeps cyclic or repeated dependencies from being
+                        // crawled twice.
+                        _cachedDependencies[key] = current;
+                    }
+                    var dependencies = await GetDependencies(current, frameworkVersion, _nugetWrapper);
+                    foreach (var subDependency in dependencies) {
+                        var oneCrawledItem = subDependency.Link;
+                        // Create sub dependency
+                        var keyTmp = new Tuple<string, string>(oneCrawledItem.Id, oneCrawledItem.Version);
+                        // A sub-dependency whose key is already cached keeps its edge, which GetDependencies
+                        // pointed at the cached item, and is not crawled again.
+                        if (_cachedDependencies.ContainsKey(keyTmp)) {
                             current.Dependencies.Add(subDependency);
-                            continue;
+                        } else {
+                            var subItemAlreadyInQueue = toBeCrawled
+                                .Where(o => { return o.Id == oneCrawledItem.Id && o.Version == oneCrawledItem.Version; });
+                            // Reusing the queued instance makes both parents point at one shared item
+                            // instead of two copies.
+                            if (subItemAlreadyInQueue.Any()) {
+                                subDependency.Link = subItemAlreadyInQueue.First();
+                                current.Dependencies.Add(subDependency);
+                                continue;
+                            }
+                            current.Dependencies.Add(subDependency);
+                            toBeCrawled.Enqueue(oneCrawledItem);
                         }
-                        current.Dependencies.Add(subDependency);
-                        toBeCrawled.Enqueue(oneCrawledItem);
                     }
                 }
                 currentDepth++;
@@ -231,17 +235,23 @@ namespace Janus.Parsers.DotnetCoreNuget {
             var version = dependency.Version;
             var framework = frameworkVersion;
             SourcePackageDependencyInfo info = await nugetWrapper.GetDependencyDataAsync(id, version, framework, options.RepositoryURL);
+            // The feed holds no such package, so there is nothing to crawl.
+            if (info == null) {
+                return results;
+            }
             foreach (var item in info.Dependencies) {
                 DependencyItem dependencyItem = null;
                 // The cache key uses the range's minimum version, so a dependency is resolved and
-                // fetched at its lowest allowed version.
-                var key = new Tuple<string, string>(item.Id, item.VersionRange.MinVersion.ToString());
+                // fetched at its lowest allowed version; a range without one takes the lowest version
+                // on the feed that it allows.
+                var minVersion = item.VersionRange.MinVersion ?? await nugetWrapper.GetLowestVersionAsync(item.Id, item.VersionRange, options.RepositoryURL);
+                var key = new Tuple<string, string>(item.Id, minVersion.ToString());
                 if (_cachedDependencies.ContainsKey(key)) {
                     dependencyItem = _cachedDependencies[key];
                 } else {
                     // Each uncached child costs one metadata request here, even if it is later
                     // dropped by the cache check in the crawl.
-                    dependencyItem = await nugetWrapper.FillMetadataAsync(item.Id, item.VersionRange.MinVersion.ToString(), options.RepositoryURL);
+                    dependencyItem = await nugetWrapper.FillMetadataAsync(item.Id, minVersion.ToString(), options.RepositoryURL);
                 }
                 var dependencyEdge = new DependencyEdge();
                 dependencyEdge.Parent = dependency;

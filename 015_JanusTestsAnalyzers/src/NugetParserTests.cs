@@ -91,6 +91,28 @@ namespace Janus.Tests.Analyzers
         }
 
         [Fact]
+        public void DepthLimitsEveryBranchAtTheSameLevel()
+        {
+            Assert.Equal(@"\-Id: Acme.App.Toolkit, Name: Acme.App.Toolkit, Version: 1.0.0, Direct dependencies: 2
+  |-Id: Acme.Http, Name: Acme.Http, Version: 2.0.0, Direct dependencies: 0 (>=2.0.0)
+  \-Id: Acme.Json, Name: Acme.Json, Version: 1.0.0, Direct dependencies: 0 (>=1.0.0, <2.0.0)
+
+", Parse("--analyzeDependencies", "Acme.App.Toolkit;1.0.0", "--frameworkVersion", "net8.0", "-d", "2", "-t", "Text").Out);
+        }
+
+        [Fact]
+        public void MultiTargetProjectAndRangeWithoutLowerBoundAreCrawled()
+        {
+            Assert.StartsWith("\\-Multi (1 direct dependecies)\n" +
+                "  \\-Id: Acme.App.Toolkit, Name: Acme.App.Toolkit, Version: 1.0.0, Direct dependencies: 2 (==1.0.0)\n" +
+                "    |-Id: Acme.Http, Name: Acme.Http, Version: 2.0.0, Direct dependencies: 1 (>=2.0.0)\n",
+                Parse("-f", "Multi/Multi.csproj", "-t", "Text").Out);
+            Assert.Equal("\\-Id: Acme.Legacy, Name: Acme.Legacy, Version: 1.0.0, Direct dependencies: 1\n" +
+                "  \\-Id: Acme.Http, Name: Acme.Http, Version: 1.0.0, Direct dependencies: 0 (<=2.0.0)\n\n",
+                Parse("--analyzeDependencies", "Acme.Legacy;1.0.0", "--frameworkVersion", "net8.0", "-t", "Text").Out);
+        }
+
+        [Fact]
         public void ParserChecksItsInput()
         {
             Assert.Equal("File nope.csproj does not exist!\nSkipping...\nNothing to print!\nSkipping printings...\n", Parse("-f", "nope.csproj").Err);
@@ -102,6 +124,8 @@ namespace Janus.Tests.Analyzers
             var wrongEntry = Parse("--analyzeDependencies", "Acme.Http", "Acme.Json;1.0.0", "--frameworkVersion", "net8.0", "-t", "Text");
             Assert.StartsWith("Error: Wrong dependency info format provided, problem is with the: \"Acme.Http\" (Skipping ...)\n", wrongEntry.Err);
             Assert.StartsWith("\\-Id: Acme.Json,", wrongEntry.Out);
+            Assert.Equal("\\-Id: Acme.Nope, Name: Acme.Nope, Version: 1.0.0, Direct dependencies: 0\n\n",
+                Parse("--analyzeDependencies", "Acme.Nope;1.0.0", "--frameworkVersion", "net8.0", "-t", "Text").Out);
             var noFramework = Parse("--analyzeDependencies", "Acme.Json;1.0.0");
             Assert.Equal("", noFramework.Out);
             Assert.StartsWith("Input dependencies specified, but framework this option requires framework version to be also specified!\n", noFramework.Err);

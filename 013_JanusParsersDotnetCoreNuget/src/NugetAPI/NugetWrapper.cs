@@ -5,6 +5,7 @@ using NuGet.Protocol;
 using NuGet.Protocol.Core.Types;
 using NuGet.Versioning;
 using System;
+using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using Janus.Core.Models;
@@ -29,7 +30,7 @@ namespace Janus.Parsers.DotnetCoreNuget.NugetAPI {
         public async Task PrintMetadataAsync(string packageName, string repositoryUrl = null) {
             ILogger consoleLogger = NullLogger.Instance;
             var cancellationToken = CancellationToken.None;
-            SourceCacheContext cache = new SourceCacheContext();
+            using SourceCacheContext cache = new SourceCacheContext();
 
             // A null repositoryUrl falls back to DefaultNugetAddress.
             SourceRepository repository = Repository.Factory.GetCoreV3(repositoryUrl ?? DefaultNugetAddress);
@@ -77,13 +78,24 @@ namespace Janus.Parsers.DotnetCoreNuget.NugetAPI {
             var searchPackage = new PackageIdentity(packageName, NuGetVersion.Parse(packageVersion));
             ILogger consoleLogger = NullLogger.Instance;
             var cancelationTocken = CancellationToken.None;
-            SourceCacheContext cache = new SourceCacheContext();
+            using SourceCacheContext cache = new SourceCacheContext();
 
             SourceRepository repository = Repository.Factory.GetCoreV3(repositoryUrl ?? DefaultNugetAddress);
             PackageMetadataResource packageMetadataResource = await repository.GetResourceAsync<PackageMetadataResource>();
             // The library returns null when the feed has no such identity.
             var result = await packageMetadataResource.GetMetadataAsync(searchPackage, cache, consoleLogger, cancelationTocken);
             return result;
+        }
+
+        /// <summary>
+        /// Gets the lowest listed release version that the range allows, the one NuGet resolves.
+        /// </summary>
+        public async Task<NuGetVersion> GetLowestVersionAsync(string packageName, VersionRange versionRange, string repositoryUrl = null) {
+            using SourceCacheContext cache = new SourceCacheContext();
+            SourceRepository repository = Repository.Factory.GetCoreV3(repositoryUrl ?? DefaultNugetAddress);
+            PackageMetadataResource packageMetadataResource = await repository.GetResourceAsync<PackageMetadataResource>();
+            var results = await packageMetadataResource.GetMetadataAsync(packageName, false, false, cache, NullLogger.Instance, CancellationToken.None);
+            return versionRange.FindBestMatch(results.Select(metadatum => metadatum.Identity.Version));
         }
 
         /// <summary>
@@ -100,6 +112,10 @@ namespace Janus.Parsers.DotnetCoreNuget.NugetAPI {
             depItem.Version = packageVersion;
             depItem.RegistryType = "Nuget";
             var metadata = await GetMetadataAsync(depItem.Id, depItem.Version, repositoryUrl);
+            // A package the feed does not hold keeps only its id and version.
+            if (metadata == null) {
+                return depItem;
+            }
             // Authors is kept as one string entry rather than split into names.
             if (!string.IsNullOrEmpty(metadata.Authors)) {
                 depItem.Authors.Add(metadata.Authors);
@@ -126,8 +142,9 @@ namespace Janus.Parsers.DotnetCoreNuget.NugetAPI {
             var package = new PackageIdentity(packageId, NuGetVersion.Parse(packageVersion));
 
             SourceRepository repo = Repository.Factory.GetCoreV3(repositoryUrl ?? DefaultNugetAddress);
-            // ParseFolder expects short folder names such as "net5.0" or "netstandard2.1".
-            var framew = NuGetFramework.ParseFolder(framework);
+            // ParseFolder expects short folder names such as "net5.0" or "netstandard2.1"; without a
+            // framework (a project with several TargetFrameworks) any framework's group is taken.
+            var framew = framework == null ? NuGetFramework.AnyFramework : NuGetFramework.ParseFolder(framework);
 
             var consoleLogger = NullLogger.Instance;
 
