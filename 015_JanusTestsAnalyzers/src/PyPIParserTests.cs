@@ -72,6 +72,14 @@ namespace Janus.Tests.Analyzers
             Assert.Equal("Error: pipgrip ended with non zero exit code!\n" +
                 "pipgrip: Package nosuch not found in the index (http://127.0.0.1:8089/pypi/nosuch/json: 404 File not found)\n\n", unknown.Err);
 
+            var resolverOnly = Directory.CreateTempSubdirectory().FullName;
+            var resolver = Path.Combine(resolverOnly, "pipgrip");
+            File.WriteAllText(resolver, "#!/bin/sh\necho '[{\"name\": \"ghost\", \"version\": \"1.0\", \"pip_string\": \"ghost==1.0\"}]'\n");
+            File.SetUnixFileMode(resolver, UnixFileMode.UserRead | UnixFileMode.UserExecute);
+            var noMetadata = ParseWithPath(resolverOnly, "--analyzeDependencies", "ghost;1.0", "-t", "Text");
+            Assert.Equal("\\-Id: ghost, Name: ghost, Version: 1.0, Direct dependencies: 0\n\n", noMetadata.Out);
+            Assert.StartsWith("Error: No metadata for ghost 1.0: ", noMetadata.Err);
+
             var wrongEntry = Parse("--analyzeDependencies", "webapp", "clitool;0.5", "-d", "1", "-t", "Text");
             Assert.Equal("Error: Wrong dependency info format provided, problem is with the: \"webapp\" (Skipping ...)\n", wrongEntry.Err);
             Assert.StartsWith("\\-Id: clitool,", wrongEntry.Out);
@@ -92,6 +100,7 @@ namespace Janus.Tests.Analyzers
             }
 
             Assert.Equal("GreaterOrEqual1.0 Lower2", Limits("pkg>=1.0,<2"));
+            Assert.Equal("GreaterOrEqual1.0 Lower2", Limits("pkg >= 1.0, <2"));
             Assert.Equal("LowerOrEqual3 Greater1 NotEqual1.5", Limits("pkg<=3,>1,!=1.5"));
             Assert.Equal("Equal1.0", Limits("pkg==1.0"));
             Assert.Equal("Compatible1.2", Limits("pkg~=1.2"));

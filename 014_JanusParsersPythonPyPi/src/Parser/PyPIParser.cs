@@ -68,9 +68,8 @@ namespace Janus.Parsers.PythonPyPi.Parser
                 var node = current.Item1;
                 var parent = current.Item2;
 
-                // The lookup uses the resolver's name, but entries are stored under the index's
-                // canonical name and version, so a spelling difference causes a miss and a new
-                // fetch.
+                // Entries are stored under the resolver's name and version, so a package that the
+                // index spells otherwise is still found.
                 var keyTuple = new Tuple<string, string>(node.name, node.version);
 
                 //We have already parsed this node, so we can just add it to parent
@@ -114,8 +113,14 @@ namespace Janus.Parsers.PythonPyPi.Parser
             else
             {                
                 item = new DependencyItem();
-                // A failed deserialize gives a null Result, so the info access below throws.
-                var packageData = _pypiWrapper.GetPackageMetadata(node.name, node.version).Result;
+                var metadata = _pypiWrapper.GetPackageMetadata(node.name, node.version);
+                var packageData = metadata.Result;
+                // Without metadata the item keeps the resolver's name and version.
+                if (packageData?.info == null)
+                {
+                    Console.Error.WriteLine($"Error: No metadata for {node.name} {node.version}: {string.Join(" ", metadata.Errors)}");
+                    packageData = new PyPIMetadataRoot { info = new PyPIMetadataInfo { name = node.name, version = node.version } };
+                }
 
                 item.Id = packageData.info.name;
                 item.Name = packageData.info.name;
@@ -131,7 +136,7 @@ namespace Janus.Parsers.PythonPyPi.Parser
                 // Null when the release has no source distribution.
                 item.PackageDownloadLink = packageData.urls.Where(x => x.packagetype == "sdist").FirstOrDefault()?.url;
 
-                var keyTuple = new Tuple<string, string>(item.Id, item.Version);
+                var keyTuple = new Tuple<string, string>(node.name, node.version);
                 _cachedDependencies[keyTuple] = item;
             }
 
@@ -149,13 +154,13 @@ namespace Janus.Parsers.PythonPyPi.Parser
             var first = true;
             foreach(var str in rawVersion)
             {
-                var raw = str;
+                var raw = str.Trim();
                 if (first)
                 {
                     first = false;
                     // Replaces every occurrence of the name, which also cuts it out of a version
                     // string that contains it.
-                    raw = raw.Replace(node.name, "");
+                    raw = raw.Replace(node.name, "").TrimStart();
                 }
                 
                 var versionLimit = new VersionLimit();
@@ -199,7 +204,7 @@ namespace Janus.Parsers.PythonPyPi.Parser
                 else
                     continue;                    
 
-                versionLimit.RequiredVersion = raw;
+                versionLimit.RequiredVersion = raw.Trim();
                 dependency.VersionLimits.Add(versionLimit);
             }
 

@@ -138,16 +138,25 @@ namespace Janus.Parsers.PythonPyPi.PyPIAPI
             var request = (HttpWebRequest)WebRequest.Create(Url);
             request.AutomaticDecompression = DecompressionMethods.GZip | DecompressionMethods.Deflate;
 
-            // HTTP errors throw from GetResponse and are not turned into a failed result here.
-            using (HttpWebResponse response = (HttpWebResponse)request.GetResponse())
+            // HTTP and connection errors throw from GetResponse and become a failed result.
+            try
             {
-                using (Stream stream = response.GetResponseStream())
+                using (HttpWebResponse response = (HttpWebResponse)request.GetResponse())
                 {
-                    using (StreamReader reader = new StreamReader(stream))
+                    using (Stream stream = response.GetResponseStream())
                     {
-                        data = reader.ReadToEnd();
+                        using (StreamReader reader = new StreamReader(stream))
+                        {
+                            data = reader.ReadToEnd();
+                        }
                     }
                 }
+            }
+            catch (WebException e)
+            {
+                result.OperationSuccessful = false;
+                result.Errors.Add(e.Message);
+                return result;
             }
 
             try
