@@ -27,8 +27,8 @@ namespace Janus.Analyzers.CircularDependency
         /// </summary>
         private HashSet<DependencyItem> dfsPathSetFast = new HashSet<DependencyItem>(); // same as dfsPath, but works faster in the cycle search
         /// <summary>
-        /// Never cleared, so an item already searched from an earlier start item is not walked
-        /// again.
+        /// Never cleared, so an item already searched is not walked again unless it lies on a
+        /// cycle found so far, where another cycle through it may start from the current path.
         /// </summary>
         private HashSet<DependencyItem> dfsVisitedDependencies = new HashSet<DependencyItem>(); // hashset for all visited items
 
@@ -218,7 +218,8 @@ namespace Janus.Analyzers.CircularDependency
                 // then into DFS.
                 var dfsPeek = dependency.Link;
 
-                if (!dfsVisitedDependencies.Contains(dfsPeek))
+                if (!dfsVisitedDependencies.Contains(dfsPeek) ||
+                    (!dfsPathSetFast.Contains(dfsPeek) && uniqueCircles.Values.Any(cycle => cycle.Contains(dfsPeek))))
                 {
                     DFS(dfsPeek);
                 }

@@ -148,6 +148,22 @@ namespace Janus.Tests.Analyzers
         }
 
         [Fact]
+        public void CyclesSharingPackagesAreEachAnnotated()
+        {
+            var a = new DependencyItem { Id = "A", Version = "1" };
+            var b = new DependencyItem { Id = "B", Version = "1" };
+            var c = new DependencyItem { Id = "C", Version = "1" };
+            foreach (var (parent, child) in new[] { (a, b), (b, c), (c, a), (a, c) })
+                parent.Dependencies.Add(new DependencyEdge { Parent = parent, Link = child });
+            var file = Cli.TempFile();
+            JsonExporter.Instance.ExportData(new List<DependencyItem> { a }, file);
+
+            const string abc = "Cycle found (A 1)->(B 1)->(C 1)->", ac = "Cycle found (A 1)->(C 1)->";
+            Assert.Equal(new[] { $"A 1: {abc} | {ac}", $"B 1: {abc}", $"C 1: {abc} | {ac}" },
+                Cli.Annotations(Cli.Run("Janus.Analyzers.CircularDependency", "-f", file).Out));
+        }
+
+        [Fact]
         public void MalformedPatternIsRefusedBeforeInputIsRead()
         {
             var run = Cli.Run("Janus.Analyzers.KeyValue", "-s", "License", "-f", "missing.json");
