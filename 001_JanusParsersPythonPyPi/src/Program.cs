@@ -9,6 +9,7 @@ using CommandLine;
 using CommandLine.Text;
 
 using System.Text.Json;
+using System.Text.Json.Serialization;
 
 namespace Janus.Parsers.PythonPyPi
 {
@@ -47,9 +48,14 @@ namespace Janus.Parsers.PythonPyPi
             /// Add the initial dependencies
             foreach (var inputDependency in options.InputDependencies)
             {
-                // Input without a ';' throws on result[1]; extra parts after the second are
+                // Input without a ';' is reported and skipped; extra parts after the second are
                 // ignored.
                 var result = inputDependency.Split(';');
+                if (result.Length < 2)
+                {
+                    Console.Error.WriteLine("Error: Wrong dependency info format provided, problem is with the: \"" + inputDependency + "\" (Skipping ...)");
+                    continue;
+                }
 
                 var parz = new
                 {
@@ -67,8 +73,9 @@ namespace Janus.Parsers.PythonPyPi
                 rootResult.Add(workQueue.Last());
             }
             var currentDepth = 0;
-            // A depth of 0 skips the loop and prints only the root items.
-            while (currentDepth < totalDepth)
+            // A depth of 0 skips the loop and prints only the root items; a level with no new
+            // dependencies ends it.
+            while (currentDepth < totalDepth && workQueue.Count > 0)
             {
                 List<Tuple<string, string>> parsedPackages = new List<Tuple<string, string>>();
                 /// Should theoretically only be needed if the nodes are not already in the DB
@@ -85,14 +92,30 @@ namespace Janus.Parsers.PythonPyPi
                     break;
                 }
 
-                // The queue becomes the new level, so the printed result is the last fetched
-                // level, not rootResult.
-                workQueue = depGraphResult.Item;
+                // Each queued item takes the dependencies of the fetched item with its id and
+                // version; together they are the next level.
+                var nextLevel = new List<DependencyItem>();
+                foreach (var queued in workQueue)
+                {
+                    var fetched = depGraphResult.Item.Find(x => x.Identifier == queued.Identifier && x.Version == queued.Version);
+                    foreach (var child in fetched?.Dependencies ?? new List<DependencyItem>())
+                    {
+                        child.Parents.Remove(fetched);
+                        child.Parents.Add(queued);
+                        queued.Dependencies.Add(child);
+                        if (!nextLevel.Contains(child))
+                        {
+                            nextLevel.Add(child);
+                        }
+                    }
+                }
+                workQueue = nextLevel;
 
                 currentDepth++;
             }
-            // Parents and Dependencies link both ways, so serializing may fail on the cycle.
-            System.Console.WriteLine(JsonSerializer.Serialize(workQueue, new JsonSerializerOptions { WriteIndented = true }));
+            // Parents and Dependencies link both ways, so a link back to an item being written is
+            // written as null.
+            System.Console.WriteLine(JsonSerializer.Serialize(rootResult, new JsonSerializerOptions { WriteIndented = true, ReferenceHandler = ReferenceHandler.IgnoreCycles }));
 
             return 0;
         }

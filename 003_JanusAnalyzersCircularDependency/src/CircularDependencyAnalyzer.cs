@@ -20,42 +20,41 @@ namespace Janus.Analyzers.CircularDependency
             Function functionObject = new Function();
             functionObject.functionname = fgenYAML.functions[0].names[0]; //Setting the function name
             functionObject.blocklabels = new string[fgenYAML.functions[0].basicblock.Length]; //Initializing blocklabels array to the size of basic blocks
-            //The outter for loop in this code is to dynamically initialize the edges array, which is a dependency of basic block objects
             for (int k = 0; k < fgenYAML.functions[0].basicblock.Length; k++)
             {
                 // Labels are one-based, so block index 0 gets "b1" and index 2 gets "b3";
-                // successor targets are looked up against these labels.
+                // successor targets, later blocks' too, are looked up against these labels.
                 functionObject.blocklabels[k] = "b" + (k + 1);
+            }
+            //The outter for loop in this code is to dynamically initialize the edges array, which is a dependency of basic block objects
+            for (int k = 0; k < fgenYAML.functions[0].basicblock.Length; k++)
+            {
                 if (functionObject.BasicBlock == null)
                 {
                     functionObject.BasicBlock = new BasicBlock[fgenYAML.functions[0].basicblock.Length];
                 }
-                if (k == ((fgenYAML.functions[0].basicblock.Length) - 1))
+                if ((fgenYAML.functions[0].basicblock[k].succs?.Length ?? 0) == 0)
                 {
-                    // For the last basic block, initialize the blockedges array size with length zero because there will be no blocks after that.
+                    // For a basic block without successors, such as the last one, initialize the blockedges array size with length zero because there will be no blocks after that.
                     functionObject.BasicBlock[k] = new BasicBlock();
-                    // The last block gets no edges even if the description lists successors for
-                    // it.
                     functionObject.BasicBlock[k].blockedges = new int[0];
                 }
                 else
                 {
-                    //Initializing blockedges array to the number of successors to each basic block.
                     functionObject.BasicBlock[k] = new BasicBlock();
-                    // Sized to all successors, including EXIT ones, so a slot skipped for EXIT
-                    // keeps its default value of zero.
-                    functionObject.BasicBlock[k].blockedges = new int[fgenYAML.functions[0].basicblock[k].succs.Length];
                     //The inner for loop in this code is to loop through each sucessor in a basic block and increment the count of blockedges if succ != EXIT.
                     for (int m = 0; m < fgenYAML.functions[0].basicblock[k].succs.Length; m++)
                     {
-                        // The count excludes EXIT successors, so it can be smaller than
-                        // blockedges.Length when a block has an EXIT successor.
+                        // The count excludes EXIT successors, which get no edge.
                         if (fgenYAML.functions[0].basicblock[k].succs[m].target != "EXIT")
                         {
                             functionObject.BasicBlock[k].numberOfSuccessors++;
                         }
                     }
+                    //Initializing blockedges array to the number of successors to each basic block other than EXIT, which fill it in order.
+                    functionObject.BasicBlock[k].blockedges = new int[functionObject.BasicBlock[k].numberOfSuccessors];
                     //This for loops is to assign the actual edges as present in the ACFG to the array blockedges.
+                    var edgeIndex = 0;
                     for (int i = 0; i < fgenYAML.functions[0].basicblock[k].succs.Length; i++)
                     {
                         //If the succ is EXIT, we will ignore it, when checking outgoing edges.
@@ -64,7 +63,7 @@ namespace Janus.Analyzers.CircularDependency
                             //Locate the index of the basic block whose label is the successor target.
                             var outgoingEdgeInt = functionObject.GetIndexOfCfgBlockLabel(functionObject.blocklabels, fgenYAML.functions[0].basicblock[k].succs[i].target);
                             //Assigning the successor index to the blockedges for block k.
-                            functionObject.BasicBlock[k].blockedges[i] = outgoingEdgeInt;
+                            functionObject.BasicBlock[k].blockedges[edgeIndex++] = outgoingEdgeInt;
                         }
                     }
                 }

@@ -9,8 +9,6 @@ namespace Janus.Analyzers.Counter
         public override string ToString()
         {
             var output = "Janus Counter:\n";
-            output += "Janus Counter:\n";
-            output += "Janus Counter:\n";
             // The cast to double avoids integer division, so 2 of 3 prints 0.667. A zero
             // UniquePackagesCount yields NaN or Infinity rather than an exception.
             output += $"Code-To-Comment ratio : " +

@@ -79,14 +79,12 @@ namespace Janus.Parsers.DotnetCoreNuget {
         // Create Dependency tree
         // Final structure for .sln: SOLUTION -> PROJECT -> DEPENDENCIES
         foreach(var sln in solutions) {
-          // These calls are not awaited, so Run can complete and the process exit before crawling
-          // finishes.
-          StartCreatorSln(sln, opts.SearchDepth);
+          await StartCreatorSln(sln, opts.SearchDepth);
         }
         
         // Final structure for .csproj: PROJECT -> DEPENDENCIES
         foreach(var proj in projects) {
-          StartCreatorProj(proj, opts.SearchDepth);
+          await StartCreatorProj(proj, opts.SearchDepth);
         }
 
       }

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using Janus.Core.Models.Results;
 using Janus.Core.Models;
 using Janus.Parsers.PythonPyPi.PyPIAPI;
@@ -30,8 +31,8 @@ namespace Janus.Parsers.PythonPyPi.Parser
         }
 
 		/// <summary>
-		/// When parsedNode is given, node is merged into it instead of creating a new item, so the
-		/// recursive calls that pass parsedNode twice fold child data into the same item.
+		/// When parsedNode is given, node is merged into it instead of creating a new item; each
+		/// of node's dependencies becomes a child item of its own.
 		/// </summary>
 		public static DependencyItem AddPyPINodeToDependencyItem(PyPIDepTreeItem node, DependencyItem parent, DependencyItem parsedNode = null)
         {
@@ -67,31 +68,24 @@ namespace Janus.Parsers.PythonPyPi.Parser
                     parsedNode.Meta.Add(node.extras_name, node.pip_string);
                     break;
                 case "extra==security":
-                    // Indexing throws if dependencies is null or too short for this extra.
-                    parsedNode = AddPyPINodeToDependencyItem(node.dependencies[1], parsedNode);
+                    // A missing dependency for this extra adds nothing.
+                    AddPyPINodeToDependencyItem(node.dependencies?.ElementAtOrDefault(1), parsedNode);
                     break;
                 case "extra==socks":
-                    parsedNode = AddPyPINodeToDependencyItem(node.dependencies[1], parsedNode);
+                    AddPyPINodeToDependencyItem(node.dependencies?.ElementAtOrDefault(1), parsedNode);
                     break;
                 case "extra==brotli":
-                    parsedNode = AddPyPINodeToDependencyItem(node.dependencies[0], parsedNode);
+                    AddPyPINodeToDependencyItem(node.dependencies?.ElementAtOrDefault(0), parsedNode);
                     break;
             }
 
-            // Only counts of one or five are followed; every other count, including null, adds no
-            // children.
-            switch (node.dependencies?.Count)
+            // Every dependency not yet added for an extra becomes a child; null adds none.
+            foreach (var dependency in node.dependencies ?? new List<PyPIDepTreeItem>())
             {
-                case 1:
-                    parsedNode = AddPyPINodeToDependencyItem(node.dependencies[0], parsedNode, parsedNode);
-                    break;
-
-                case 5:
-                    parsedNode = AddPyPINodeToDependencyItem(node.dependencies[4], parsedNode, parsedNode);
-                    break;
-
-                default:
-                    break;
+                if (!parsedNode.Dependencies.Any(x => x.Identifier == dependency.name && x.Version == dependency.version))
+                {
+                    AddPyPINodeToDependencyItem(dependency, parsedNode);
+                }
             }
 
             return parsedNode;

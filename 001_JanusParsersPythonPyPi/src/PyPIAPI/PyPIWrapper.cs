@@ -56,7 +56,7 @@ namespace Janus.Parsers.PythonPyPi.PyPIAPI
         private string GetDepTreeCallString(List<Tuple<string, string>> packages)
         {
             // Example: ("a", "1.0") becomes (256, "a", "1.0") inside the list.
-            return "curl \"" + DefaultPyPIAddress + "\" " + $"'print_pypi_json([{string.Join(", ", packages.ConvertAll<string>(tuple => $"(256, \"{Escape(tuple.Item1)}\", \"{Escape(tuple.Item2)}\")"))}])'";
+            return "curl \"" + Program.options.RepositoryURL + "\" " + $"'print_pypi_json([{string.Join(", ", packages.ConvertAll<string>(tuple => $"(256, \"{Escape(tuple.Item1)}\", \"{Escape(tuple.Item2)}\")"))}])'";
         }
 
         public GenericResult<List<PyPIDepTreeItem>> GetDepTreeForPackages(List<Tuple<string, string>> packages)
@@ -65,12 +65,12 @@ namespace Janus.Parsers.PythonPyPi.PyPIAPI
             var runCall = true;
 
             // Iterates a copy because cached entries are removed from the caller's list, which the
-            // caller therefore sees shortened.
+            // caller therefore sees shortened. The noCacheDir option leaves the cache unread.
             foreach (var package in packages.ToArray())
             {
                 // The key is id and version joined with no separator, so "ab"+"1" and "a"+"b1"
                 // collide.
-                if (depGraphCache.ContainsKey(package.Item1 + package.Item2))
+                if (!Program.options.DisableCacheDir && depGraphCache.ContainsKey(package.Item1 + package.Item2))
                 {
                     cachedModule.AddRange(depGraphCache[package.Item1 + package.Item2]);
                     packages.Remove(package);
@@ -88,7 +88,7 @@ namespace Janus.Parsers.PythonPyPi.PyPIAPI
             /// The call didn't work, so we should report a failure
             if (callResult.ExitCode != 0)
             {
-                return new GenericResult<List<PyPIDepTreeItem>>(null, false, $"PyPI API Curl call returned non-zero code '{callResult.ExitCode}', error message: '{callResult.ColStdOut}'");
+                return new GenericResult<List<PyPIDepTreeItem>>(null, false, $"PyPI API Curl call returned non-zero code '{callResult.ExitCode}', error message: '{callResult.Item3}'");
             }
             if(runCall)
             {
@@ -114,13 +114,13 @@ namespace Janus.Parsers.PythonPyPi.PyPIAPI
                 return new GenericResult<PyPIMetadataRoot>(metadataCache[id + version]);
             }
 
-            // The path is appended to DefaultPyPIAddress, not to the repositoryUrl option.
-            var callResult = Utils.BashCall("curl \"" + DefaultPyPIAddress + $"/pypi/{Escape(id)}/{Escape(version)}/json\" -sS");
+            // The JSON API is on the scheme, host and port of the repositoryUrl option.
+            var callResult = Utils.BashCall("curl \"" + new Uri(Program.options.RepositoryURL).GetLeftPart(UriPartial.Authority) + $"/pypi/{Escape(id)}/{Escape(version)}/json\" -sS");
 
             /// The call didn't work, so we should report a failure
             if (callResult.ExitCode != 0)
             {
-                return new GenericResult<PyPIMetadataRoot>(null, false, $"PyPI API Curl call returned non-zero code '{callResult.ExitCode}', error message: '{callResult.ColStdOut}'");
+                return new GenericResult<PyPIMetadataRoot>(null, false, $"PyPI API Curl call returned non-zero code '{callResult.ExitCode}', error message: '{callResult.Item3}'");
             }
 
             var deserializeData = System.Text.Json.JsonSerializer.Deserialize<PyPIMetadataRoot>(callResult.ColStdOut);

@@ -25,8 +25,10 @@ namespace Janus.Parsers.DotnetCoreNuget.Parser {
       string containerPath = Path.GetDirectoryName(solutionPath);
       foreach(string line in solutionLines) { 
 
-        // Solution arguments start with "Project(\"" identifier
-        if (!line.StartsWith("Project(\"", StringComparison.Ordinal)) {
+        // Solution arguments start with "Project(\"" identifier; solution folders, which have the
+        // same marker under their own type GUID, hold no project file.
+        if (!line.StartsWith("Project(\"", StringComparison.Ordinal) ||
+            line.StartsWith("Project(\"{2150E333-8FDC-42A3-9474-1A3956D46DE8}\")", StringComparison.OrdinalIgnoreCase)) {
           continue;
         }
 
