@@ -35,7 +35,7 @@ namespace Janus.Analyzers.CircularDependency
                 }
                 if ((fgenYAML.functions[0].basicblock[k].succs?.Length ?? 0) == 0)
                 {
-                    // For a basic block without successors, such as the last one, initialize the blockedges array size with length zero because there will be no blocks after that.
+                    // For a basic block without successors, such as the last one, initialize the blockedges array size with length zero because no edge leaves it.
                     functionObject.BasicBlock[k] = new BasicBlock();
                     functionObject.BasicBlock[k].blockedges = new int[0];
                 }
