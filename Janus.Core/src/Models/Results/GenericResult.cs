@@ -1,10 +1,17 @@
+using System.Collections.Generic;
+
 namespace Janus.Core.Models.Results
 {
-    /// <summary>
-    /// Result type for any single value of type T.
-    /// </summary>
-    public class GenericResult <T>: BaseResult
+    public class GenericResult
     {
-        public T Result { get; set; }
+        /// <summary>
+        /// Defaults to false until set, so a result that is never filled in reads as a failure.
+        /// </summary>
+        public bool OperationSucessfull { get; set; }
+        /// <summary>
+        /// Has no initializer, so it is null unless assigned; check for null before adding or
+        /// enumerating.
+        /// </summary>
+        public IList<string> Errors { get; set; }
     }
 }
