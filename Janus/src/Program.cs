@@ -32,41 +32,39 @@ namespace Janus {
             d2.Dependencies.Add(new DependencyEdge() { Parent = d2, Link = d3 });
             
             
-            ProjectItem p = new ProjectItem();
-            p.Name = "Dummy project";
-            p.Path = "asd";
-            p.LanguageVersion = "7";
-            p.Language = "C#";
-            p.Dependencies.Add(new DependencyEdge() { Link = d1 });
+            ProjectItem project = new ProjectItem();
+            project.Name = "Dummy project";
+            project.Path = "asd";
+            project.LanguageVersion = "7";
+            project.Language = "C#";
+            project.Dependencies.Add(new DependencyEdge() { Link = d1 });
             
             
-            IList<ProjectItem> l = new List<ProjectItem>();
+            IList<ProjectItem> projects = new List<ProjectItem>();
 
             // The same project instance is added five times, so the export holds five references
             // to one object.
             for (int i = 0; i < 5; ++i)
             {
-                l.Add(p);
+                projects.Add(project);
             }
             
             Console.WriteLine("SERIALIZE!");
             
-            // The cast to IExporter picks the interface's ExportData overload that takes a file
-            // name.
-            ExportResult a = ((IExporter)JsonExporter.Instance).ExportData(l, "jsonoutput.json");
+            ExportResult exportResult = JsonExporter.Instance.ExportData(projects, "jsonoutput.json");
            
-            Console.WriteLine(a.ExportData);
+            Console.WriteLine(exportResult.ExportData);
             
             Console.WriteLine("DESERIALIZE!");
             
-            IImporter imp = JsonImporter.Instance;
+            IImporter importer = JsonImporter.Instance;
             // The import reads the string returned by the export, not the written file, so the
             // file is never read back here.
-            ImportResult<DataSerializationWrapper> wo = imp.ImportWrapperFromString(a.ExportData);
+            ImportResult<DataSerializationWrapper> wrapperResult = importer.ImportWrapperFromString(exportResult.ExportData);
 
             // A null data type means the type of the payload is unknown, so no typed import is
             // attempted.
-            if (wo.Result.DataType == null)
+            if (wrapperResult.Result.DataType == null)
             {
                 Console.WriteLine("NULL DATATYPE LOADED!");
                 return;
@@ -75,29 +73,28 @@ namespace Janus {
             // The type name is compared as a string, so the check matches only the exact full name
             // of the concrete List type; a payload naming IList or an array falls through to the
             // unknown branch.
-            if (wo.Result.DataType == new List<DependencyItem>().GetType().ToString())
+            if (wrapperResult.Result.DataType == new List<DependencyItem>().GetType().ToString())
             {
 
-                ImportResult<IList<DependencyItem>> o = imp.ImportData<IList<DependencyItem>>(wo.Result);
-                foreach (DependencyItem di in o.Result)
+                ImportResult<IList<DependencyItem>> importResult = importer.ImportData<IList<DependencyItem>>(wrapperResult.Result);
+                foreach (DependencyItem dependency in importResult.Result)
                 {
-                    Console.WriteLine(di.PrintPretty("", true));
+                    Console.WriteLine(dependency.PrintPretty("", true));
                 }
             }
-            else if (wo.Result.DataType == new List<ProjectItem>().GetType().ToString())
+            else if (wrapperResult.Result.DataType == new List<ProjectItem>().GetType().ToString())
             {
 
-                ImportResult<IList<ProjectItem>> o = imp.ImportData<IList<ProjectItem>>(wo.Result);
-                string aaa= TextExporter.Instance.ExportData(o.Result).ExportData;
-                Console.WriteLine(aaa);
+                ImportResult<IList<ProjectItem>> importResult = importer.ImportData<IList<ProjectItem>>(wrapperResult.Result);
+                Console.WriteLine(TextExporter.Instance.ExportData(importResult.Result).ExportData);
             }
-            else if (wo.Result.DataType == new List<SolutionItem>().GetType().ToString())
+            else if (wrapperResult.Result.DataType == new List<SolutionItem>().GetType().ToString())
             {
 
-                ImportResult<IList<SolutionItem>> o = imp.ImportData<IList<SolutionItem>>(wo.Result);
-                foreach (SolutionItem di in o.Result)
+                ImportResult<IList<SolutionItem>> importResult = importer.ImportData<IList<SolutionItem>>(wrapperResult.Result);
+                foreach (SolutionItem solution in importResult.Result)
                 {
-                    Console.WriteLine(di.PrintPretty("", true));
+                    Console.WriteLine(solution.PrintPretty("", true));
                 }
             }
             else
