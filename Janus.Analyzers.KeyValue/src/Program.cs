@@ -75,10 +75,10 @@ namespace Janus.Analyzers.KeyValue
 
             // Analysis errors are reported but do not stop printing, so the next step still gets
             // whatever data was loaded.
-            var filler = new KeyValueAnalyzer(searchPatterns);
+            var analyzer = new KeyValueAnalyzer(searchPatterns);
             try
             {
-                filler.ProcessDataWrapper(importResult.Result);
+                analyzer.ProcessDataWrapper(importResult.Result);
             }
             catch (Exception e)
             {

@@ -198,10 +198,10 @@ namespace Janus.Parsers.DotnetCoreNuget {
                     foreach (var subDependency in dependencies) {
                         var oneCrawledItem = subDependency.Link;
                         // Create sub dependency
-                        var keyTmp = new Tuple<string, string>(oneCrawledItem.Id, oneCrawledItem.Version);
+                        var subKey = new Tuple<string, string>(oneCrawledItem.Id, oneCrawledItem.Version);
                         // A sub-dependency whose key is already cached keeps its edge, which GetDependencies
                         // pointed at the cached item, and is not crawled again.
-                        if (_cachedDependencies.ContainsKey(keyTmp)) {
+                        if (_cachedDependencies.ContainsKey(subKey)) {
                             current.Dependencies.Add(subDependency);
                         } else {
                             var subItemAlreadyInQueue = toBeCrawled
@@ -231,10 +231,7 @@ namespace Janus.Parsers.DotnetCoreNuget {
         /// <returns>List of direct dependencies.</returns>
         private static async Task<List<DependencyEdge>> GetDependencies(DependencyItem dependency, string frameworkVersion, NugetWrapper nugetWrapper) {
             var results = new List<DependencyEdge>();
-            var id = dependency.Id;
-            var version = dependency.Version;
-            var framework = frameworkVersion;
-            SourcePackageDependencyInfo info = await nugetWrapper.GetDependencyDataAsync(id, version, framework, options.RepositoryURL);
+            SourcePackageDependencyInfo info = await nugetWrapper.GetDependencyDataAsync(dependency.Id, dependency.Version, frameworkVersion, options.RepositoryURL);
             // The feed holds no such package, so there is nothing to crawl.
             if (info == null) {
                 return results;

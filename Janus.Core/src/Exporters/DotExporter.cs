@@ -167,9 +167,7 @@ namespace Janus.Core.Exporters
             }
             // HashSet order is unspecified, so node and edge order in the output may differ
             // between runs.
-            var result = Tuple.Create(deps.ToList(), edges.ToList());
-
-            return result;
+            return Tuple.Create(deps.ToList(), edges.ToList());
         }
 
         private void AddDependenciesToGraph(DotGraph graph, List<DependencyItem> deps, List<DependencyEdge> edges)

@@ -28,7 +28,7 @@ namespace Janus.Parsers.DotnetCoreNuget.NugetAPI {
         /// </summary>
         /// <param name="packageName">Name of the package.</param>
         public async Task PrintMetadataAsync(string packageName, string repositoryUrl = null) {
-            ILogger consoleLogger = NullLogger.Instance;
+            ILogger logger = NullLogger.Instance;
             var cancellationToken = CancellationToken.None;
             using SourceCacheContext cache = new SourceCacheContext();
 
@@ -36,7 +36,7 @@ namespace Janus.Parsers.DotnetCoreNuget.NugetAPI {
             SourceRepository repository = Repository.Factory.GetCoreV3(repositoryUrl ?? DefaultNugetAddress);
             PackageMetadataResource packageMetadataResource = await repository.GetResourceAsync<PackageMetadataResource>();
             // Includes prerelease versions but leaves out unlisted ones.
-            var results = await packageMetadataResource.GetMetadataAsync(packageName, true, false, cache, consoleLogger, cancellationToken);
+            var results = await packageMetadataResource.GetMetadataAsync(packageName, true, false, cache, logger, cancellationToken);
             foreach (var metadatum in results) {
                 System.Console.WriteLine($"Version: {metadatum.Identity.Version}");
                 System.Console.WriteLine($"Listed: {metadatum.IsListed}");
@@ -76,15 +76,14 @@ namespace Janus.Parsers.DotnetCoreNuget.NugetAPI {
             // NuGetVersion.Parse throws on a malformed version string, so bad input fails here
             // before any request.
             var searchPackage = new PackageIdentity(packageName, NuGetVersion.Parse(packageVersion));
-            ILogger consoleLogger = NullLogger.Instance;
-            var cancelationTocken = CancellationToken.None;
+            ILogger logger = NullLogger.Instance;
+            var cancellationToken = CancellationToken.None;
             using SourceCacheContext cache = new SourceCacheContext();
 
             SourceRepository repository = Repository.Factory.GetCoreV3(repositoryUrl ?? DefaultNugetAddress);
             PackageMetadataResource packageMetadataResource = await repository.GetResourceAsync<PackageMetadataResource>();
             // The library returns null when the feed has no such identity.
-            var result = await packageMetadataResource.GetMetadataAsync(searchPackage, cache, consoleLogger, cancelationTocken);
-            return result;
+            return await packageMetadataResource.GetMetadataAsync(searchPackage, cache, logger, cancellationToken);
         }
 
         /// <summary>
@@ -144,9 +143,9 @@ namespace Janus.Parsers.DotnetCoreNuget.NugetAPI {
             SourceRepository repo = Repository.Factory.GetCoreV3(repositoryUrl ?? DefaultNugetAddress);
             // ParseFolder expects short folder names such as "net5.0" or "netstandard2.1"; without a
             // framework (a project with several TargetFrameworks) any framework's group is taken.
-            var framew = framework == null ? NuGetFramework.AnyFramework : NuGetFramework.ParseFolder(framework);
+            var nugetFramework = framework == null ? NuGetFramework.AnyFramework : NuGetFramework.ParseFolder(framework);
 
-            var consoleLogger = NullLogger.Instance;
+            var logger = NullLogger.Instance;
 
             // A new cache context per call means no HTTP results are shared between lookups.
             using (var cacheContext = new SourceCacheContext()) {
@@ -155,7 +154,7 @@ namespace Janus.Parsers.DotnetCoreNuget.NugetAPI {
                 // ResolvePackage returns only dependencies from the group matching the given
                 // framework.
                 return await resourceDepInfo.ResolvePackage(
-                    package, framew, cacheContext, consoleLogger, CancellationToken.None);
+                    package, nugetFramework, cacheContext, logger, CancellationToken.None);
             }
         }
 

@@ -13,11 +13,11 @@ namespace Janus.Parsers.DotnetCoreNuget.Parser {
         }
 
         public static SolutionItem ParseSolution(string solutionPath) {
-            var res = SolutionFile.Parse(Path.GetFullPath(solutionPath));
+            var solutionFile = SolutionFile.Parse(Path.GetFullPath(solutionPath));
             var solution = new SolutionItem(solutionPath) {
                 Language = "C#",
             };
-            foreach (var project in res.ProjectsInOrder) {
+            foreach (var project in solutionFile.ProjectsInOrder) {
                 // Solution folders are virtual entries with no project file, so they are skipped.
                 if (project.ProjectType == SolutionProjectType.SolutionFolder) {
                     continue;
@@ -43,14 +43,14 @@ namespace Janus.Parsers.DotnetCoreNuget.Parser {
         public static ProjectItem ParseProject(ProjectItem project) {
             var xDoc = XElement.Load(project.Path);
             // Only the single-value TargetFramework element is read; the first match wins.
-            var propGroup = xDoc.Descendants("PropertyGroup").Descendants("TargetFramework");
-            var parser = xDoc.Descendants("ItemGroup").Descendants("PackageReference");
+            var targetFrameworks = xDoc.Descendants("PropertyGroup").Descendants("TargetFramework");
+            var packageReferences = xDoc.Descendants("ItemGroup").Descendants("PackageReference");
             project.Language = "C#";
-            if (propGroup != null && propGroup.FirstOrDefault() != null) {
-                project.LanguageVersion = propGroup.First().Value;
+            if (targetFrameworks != null && targetFrameworks.FirstOrDefault() != null) {
+                project.LanguageVersion = targetFrameworks.First().Value;
             }
             //parse documentElement
-            foreach (XElement packageRef in parser) {
+            foreach (XElement packageRef in packageReferences) {
                 var includeName = packageRef.Attribute("Include");
                 var includeVersion = packageRef.Attribute("Version");
                 // References without both Include and Version attributes are skipped.
@@ -60,9 +60,9 @@ namespace Janus.Parsers.DotnetCoreNuget.Parser {
                     var dependency = NugetWrapper.Instance.FillMetadataAsync(includeName.Value, includeVersion.Value, Program.options.RepositoryURL).Result;
                     // A version written in the project file is recorded as an exact requirement.
                     var versionLimit = new VersionLimit() { RequiredVersion = includeVersion.Value, LimitSymbol = VersionLimit.OperatorType.Equal };
-                    var proj = new DependencyEdge() { Link = dependency };
-                    proj.VersionLimits.Add(versionLimit);
-                    project.Dependencies.Add(proj);
+                    var dependencyEdge = new DependencyEdge() { Link = dependency };
+                    dependencyEdge.VersionLimits.Add(versionLimit);
+                    project.Dependencies.Add(dependencyEdge);
                 }
             }
 

@@ -106,9 +106,8 @@ namespace Janus.Parsers.PythonPyPi.PyPIAPI
 
                 try
                 {
-                    List<PyPIDepTreeItem> outputData = JsonConvert.DeserializeObject<List<PyPIDepTreeItem>>(output);
+                    result.Result = JsonConvert.DeserializeObject<List<PyPIDepTreeItem>>(output);
                     result.OperationSuccessful = true;
-                    result.Result = outputData;
 
                     return result;
                 }
@@ -132,10 +131,10 @@ namespace Janus.Parsers.PythonPyPi.PyPIAPI
         {
             var result = new GenericResult<PyPIMetadataRoot>();
 
-            var Url = new Uri(Program.options.RepositoryURL).GetLeftPart(UriPartial.Authority) + "/pypi/" + id + "/" + version + "/json";
+            var url = new Uri(Program.options.RepositoryURL).GetLeftPart(UriPartial.Authority) + "/pypi/" + id + "/" + version + "/json";
 
             var data = string.Empty;
-            var request = (HttpWebRequest)WebRequest.Create(Url);
+            var request = (HttpWebRequest)WebRequest.Create(url);
             request.AutomaticDecompression = DecompressionMethods.GZip | DecompressionMethods.Deflate;
 
             // HTTP and connection errors throw from GetResponse and become a failed result.
@@ -161,8 +160,7 @@ namespace Janus.Parsers.PythonPyPi.PyPIAPI
 
             try
             {
-                var deserializeResult = JsonConvert.DeserializeObject<PyPIMetadataRoot>(data);
-                result.Result = deserializeResult;
+                result.Result = JsonConvert.DeserializeObject<PyPIMetadataRoot>(data);
                 result.OperationSuccessful = true;
             }
             catch (Exception e)
