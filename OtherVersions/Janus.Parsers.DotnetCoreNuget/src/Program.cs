@@ -138,14 +138,14 @@ namespace Janus.Parsers.DotnetCoreNuget {
 
       // Expects exactly "<id>;<version>", e.g. "NuGet.Protocol;5.8.0" splits into two parts; extra
       // semicolons are rejected.
-      string[] dependencyColonArgs = dependencyInfo.Split(';');
-      if(dependencyColonArgs.Length != 2) {
+      string[] dependencyParts = dependencyInfo.Split(';');
+      if(dependencyParts.Length != 2) {
         Console.WriteLine("Invalid dependency data format: " + dependencyInfo);
         return null;
       }
 
       // Fill metadata to dependency using Nuget API
-      var dependency = await NugetWrapper.Instance.FillMetadataAsync(dependencyColonArgs[0], dependencyColonArgs[1],
+      var dependency = await NugetWrapper.Instance.FillMetadataAsync(dependencyParts[0], dependencyParts[1],
         options.RepositoryURL);
 
       // The crawl runs here for each pair, so pairs are processed one after another while being
@@ -196,7 +196,7 @@ namespace Janus.Parsers.DotnetCoreNuget {
         int levelSize = crawlerQueue.Count;
         for(int index = 0; index < levelSize; index++) {
           DependencyItem dependency = crawlerQueue.Dequeue();
-          var dependencyEdges = await queueDependencies(dependency, frameworkVersion, NugetWrapper.Instance);
+          var dependencyEdges = await GetDependencies(dependency, frameworkVersion, NugetWrapper.Instance);
           foreach(var edge in dependencyEdges) {
             // Nothing tracks visited packages, so a package shared by several parents is fetched
             // once per path.
@@ -210,7 +210,7 @@ namespace Janus.Parsers.DotnetCoreNuget {
     /// <summary>
     /// Download dependencies of target package and return them as edges of the dependency tree.
     /// </summary>
-    private static async Task<List<DependencyEdge>> queueDependencies(DependencyItem dependency, string frameworkVersion,
+    private static async Task<List<DependencyEdge>> GetDependencies(DependencyItem dependency, string frameworkVersion,
       NugetWrapper nugetWrapper) {
       List<DependencyEdge> dependencyEdges = new List<DependencyEdge>();
 

@@ -50,23 +50,18 @@ namespace Janus.Parsers.PythonPyPi
             {
                 // Input without a ';' is reported and skipped; extra parts after the second are
                 // ignored.
-                var result = inputDependency.Split(';');
-                if (result.Length < 2)
+                var parts = inputDependency.Split(';');
+                if (parts.Length < 2)
                 {
                     Console.Error.WriteLine("Error: Wrong dependency info format provided, problem is with the: \"" + inputDependency + "\" (Skipping ...)");
                     continue;
                 }
 
-                var parz = new
-                {
-                    Item1 = result[0],
-                    Item2 = result[1],
-                };
                 /// Add the new work queue item
                 workQueue.Add(new DependencyItem
                 {
-                    Identifier = parz.Item1,
-                    Version = parz.Item2,
+                    Identifier = parts[0],
+                    Version = parts[1],
                 });
 
                 /// add the root item to the depTree

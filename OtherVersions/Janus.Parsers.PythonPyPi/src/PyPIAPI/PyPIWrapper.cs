@@ -61,7 +61,7 @@ namespace Janus.Parsers.PythonPyPi.PyPIAPI
 
         public GenericResult<List<PyPIDepTreeItem>> GetDepTreeForPackages(List<Tuple<string, string>> packages)
         {
-            var cachedModule = new List<PyPIDepTreeItem>();
+            var depTrees = new List<PyPIDepTreeItem>();
             var runCall = true;
 
             // Iterates a copy because cached entries are removed from the caller's list, which the
@@ -72,12 +72,12 @@ namespace Janus.Parsers.PythonPyPi.PyPIAPI
                 // collide.
                 if (!Program.options.DisableCacheDir && depGraphCache.ContainsKey(package.Item1 + package.Item2))
                 {
-                    cachedModule.AddRange(depGraphCache[package.Item1 + package.Item2]);
+                    depTrees.AddRange(depGraphCache[package.Item1 + package.Item2]);
                     packages.Remove(package);
                 }
             }
             // With an empty input list this stays true and a call runs with an empty package list.
-            if (packages.Count == 0 && cachedModule.Count > 0)
+            if (packages.Count == 0 && depTrees.Count > 0)
             {
                 runCall = false;
             }
@@ -95,15 +95,15 @@ namespace Janus.Parsers.PythonPyPi.PyPIAPI
                 // Results are cached under the keys in the response, which must equal id plus
                 // version for later lookups to hit.
                 var deserializeData = System.Text.Json.JsonSerializer.Deserialize<Dictionary<string, List<PyPIDepTreeItem>>>(callResult.ColStdOut);
-                foreach (var solution in deserializeData)
+                foreach (var entry in deserializeData)
                 {
                     // TryAdd keeps the first entry if the key already exists.
-                    depGraphCache.TryAdd(solution.Key, solution.Value);
-                    cachedModule.AddRange(solution.Value);
+                    depGraphCache.TryAdd(entry.Key, entry.Value);
+                    depTrees.AddRange(entry.Value);
                 }
             }
 
-            return new GenericResult<List<PyPIDepTreeItem>>(cachedModule, true, "Success");
+            return new GenericResult<List<PyPIDepTreeItem>>(depTrees, true, "Success");
         }
 
         public GenericResult<PyPIMetadataRoot> GetPackageMetadata(string id, string version)
