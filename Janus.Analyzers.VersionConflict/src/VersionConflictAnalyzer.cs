@@ -180,12 +180,12 @@ namespace Janus.Analyzers.VersionConflict
 
                     foreach (var edge in checkedDependency.Dependencies)
                     {
-                        var destinationDepdenency = edge.Link;
+                        var destinationDependency = edge.Link;
                         // Filtering here keeps the queue small; the check on dequeue still
                         // decides.
-                        if (destinationDepdenency != null && !bfsVisitedDependencies.Contains(destinationDepdenency))
+                        if (destinationDependency != null && !bfsVisitedDependencies.Contains(destinationDependency))
                         {
-                            bfsToBeAnalysed.Enqueue(destinationDepdenency);
+                            bfsToBeAnalysed.Enqueue(destinationDependency);
                         }
                     }
                 }

@@ -121,7 +121,7 @@ namespace Janus.Parsers.DotnetCoreNuget {
         /// <returns>ProjectItem - root element</returns>
         static async Task<ProjectItem> ProcessProject(string projectPath) {
             var project = DotnetCoreParser.ParseProject(projectPath);
-            await CrawlSubDependeciesForProject(project, options.SearchDepth);
+            await CrawlSubDependenciesForProject(project, options.SearchDepth);
 
             return project;
         }
@@ -141,19 +141,19 @@ namespace Janus.Parsers.DotnetCoreNuget {
                 return null;
             }
             var depItem = await _nugetWrapper.FillMetadataAsync(split[0], split[1], options.RepositoryURL);
-            await CrawlSubDependeciesForDependency(depItem, options.FrameworkVersion, depth);
+            await CrawlSubDependenciesForDependency(depItem, options.FrameworkVersion, depth);
             return depItem;
         }
 
         private static async Task CrawlSubDependenciesForSolution(SolutionItem solution, int depth = -1) {
             foreach (var projEdge in solution.Projects) {
                 if (projEdge.Link != null) {
-                    await CrawlSubDependeciesForProject(projEdge.Link, depth);
+                    await CrawlSubDependenciesForProject(projEdge.Link, depth);
                 }
             }
         }
 
-        private static async Task CrawlSubDependeciesForProject(ProjectItem project, int depth = -1) {
+        private static async Task CrawlSubDependenciesForProject(ProjectItem project, int depth = -1) {
             // Depth 1 keeps only the direct references read from the project file.
             if (depth == 1) {
                 return;
@@ -162,7 +162,7 @@ namespace Janus.Parsers.DotnetCoreNuget {
                 if (dependencyEdge.Link != null) {
                     // The project's TargetFramework is used as the framework; it stays unset when
                     // the project file has none.
-                    await CrawlSubDependeciesForDependency(dependencyEdge.Link, project.LanguageVersion, depth);
+                    await CrawlSubDependenciesForDependency(dependencyEdge.Link, project.LanguageVersion, depth);
                 }
             }
         }
@@ -173,7 +173,7 @@ namespace Janus.Parsers.DotnetCoreNuget {
         /// <param name="dependencyToBeCrawled">Parent dependency object.</param>
         /// <param name="frameworkVersion">Target framework version (Example: netstandard2.1).</param>
         /// <param name="depth">Maximum search depth, 1 will not search anything.</param>
-        private static async Task CrawlSubDependeciesForDependency(DependencyItem dependencyToBeCrawled, string frameworkVersion, int depth = -1) {
+        private static async Task CrawlSubDependenciesForDependency(DependencyItem dependencyToBeCrawled, string frameworkVersion, int depth = -1) {
             var toBeCrawled = new Queue<DependencyItem>();
             var currentDepth = 1;
             toBeCrawled.Enqueue(dependencyToBeCrawled);
