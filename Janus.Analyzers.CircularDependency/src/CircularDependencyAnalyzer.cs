@@ -216,16 +216,16 @@ namespace Janus.Analyzers.CircularDependency
             {
                 // Assumes every edge has a Link; a null Link would go to the visited-set check and
                 // then into DFS.
-                var dfsPeek = dependency.Link;
+                var linkedItem = dependency.Link;
 
-                if (!dfsVisitedDependencies.Contains(dfsPeek) ||
-                    (!dfsPathSetFast.Contains(dfsPeek) && uniqueCircles.Values.Any(cycle => cycle.Contains(dfsPeek))))
+                if (!dfsVisitedDependencies.Contains(linkedItem) ||
+                    (!dfsPathSetFast.Contains(linkedItem) && uniqueCircles.Values.Any(cycle => cycle.Contains(linkedItem))))
                 {
-                    DFS(dfsPeek);
+                    DFS(linkedItem);
                 }
-                else if (dfsPathSetFast.Contains(dfsPeek))
+                else if (dfsPathSetFast.Contains(linkedItem))
                 {
-                    var graphCyclePath = GetFullGraphCyclePath(dfsPeek);
+                    var graphCyclePath = GetFullGraphCyclePath(linkedItem);
 
                     InsertCycleListToDictionary(graphCyclePath);
                 }

@@ -233,7 +233,7 @@ namespace Janus.Analyzers.KeyValue
                                 Text = "Match found!"
                             });
 
-                            MarkTheDependencyVisited(dependency, searchPattern);
+                            MarkTheDependencyMatched(dependency, searchPattern);
                         }
                         else if (searchPattern.Item2 == dependency.License)
                         {
@@ -246,7 +246,7 @@ namespace Janus.Analyzers.KeyValue
                                 Text = "Match found!"
                             });
 
-                            MarkTheDependencyVisited(dependency, searchPattern);
+                            MarkTheDependencyMatched(dependency, searchPattern);
                         }
                     }
                 }
@@ -257,7 +257,7 @@ namespace Janus.Analyzers.KeyValue
         /// Creates the item's pattern set on first match; the set's Tuple equality compares both
         /// strings, so equal patterns count as one.
         /// </summary>
-        private void MarkTheDependencyVisited(DependencyItem dependency, Tuple<String, String> searchPattern)
+        private void MarkTheDependencyMatched(DependencyItem dependency, Tuple<String, String> searchPattern)
         {
 
             if (markedNodes.TryGetValue(dependency, out var matchedPatterns))

@@ -225,17 +225,17 @@ namespace Janus.Analyzers.VersionConflict
         /// </summary>
         public void FinalizeAnalysis()
         {
-            foreach (var saved in componentToVersionsMap.Values)
+            foreach (var equalComponents in componentToVersionsMap.Values)
             {
                 // Versions appear in the order the walk first reached each item.
-                var versions = saved.Select(x => x.Version).Distinct().ToList();
+                var versions = equalComponents.Select(x => x.Version).Distinct().ToList();
                 if (versions.Count > 1)
                 {
                     var annotationMessage = "Conflict with " + string.Join(", ", versions);
                     //add annotation to all
-                    foreach (var duplicity in saved)
+                    foreach (var duplicate in equalComponents)
                     {
-                        duplicity.AnnotationInfo.Add(new AnnotationInfoItem()
+                        duplicate.AnnotationInfo.Add(new AnnotationInfoItem()
                         {
                             AnalyzerName = this.GetType().Name,
                             AnalyzerVersion = Assembly.GetEntryAssembly().GetName().Version,
