@@ -15,15 +15,15 @@ namespace Janus.Tests.Analyzers
         {
             // Assemble
             var dependenciesToAnalyze = new List<DependencyItem>();
-            var _ian = new Mock<IAnalyzer>();
+            var analyzerMock = new Mock<IAnalyzer>();
             // Moq answers only a call whose argument equals this instance; in Moq's default loose
             // mode any other argument gets null back, so the assertion would throw instead of
             // failing cleanly.
-            _ian.Setup(x => x.AnalyzeDependencies(dependenciesToAnalyze))
+            analyzerMock.Setup(x => x.AnalyzeDependencies(dependenciesToAnalyze))
                 .Returns(new AnalysisResult() { OperationSuccessful = true});
 
             // Act
-            var result = _ian.Object.AnalyzeDependencies(dependenciesToAnalyze);
+            var result = analyzerMock.Object.AnalyzeDependencies(dependenciesToAnalyze);
 
             // Assert
             Assert.True(result.OperationSuccessful);
@@ -37,12 +37,12 @@ namespace Janus.Tests.Analyzers
             // The same variable feeds both the setup and the assertion, so the exact wording only
             // needs to stay consistent within this test.
             var expectedResult = "Matching depdendencies 2";
-            var _ian = new Mock<IAnalyzer>();
-            _ian.Setup(x => x.AnalyzeDependencies(dependenciesToAnalyze))
+            var analyzerMock = new Mock<IAnalyzer>();
+            analyzerMock.Setup(x => x.AnalyzeDependencies(dependenciesToAnalyze))
                 .Returns(new AnalysisResult() { OperationSuccessful = true, ResultText = expectedResult});
 
             // Act
-            var result = _ian.Object.AnalyzeDependencies(dependenciesToAnalyze);
+            var result = analyzerMock.Object.AnalyzeDependencies(dependenciesToAnalyze);
 
             // Assert
             Assert.True(result.OperationSuccessful);
@@ -57,14 +57,14 @@ namespace Janus.Tests.Analyzers
             var problematicDependency2 = new DependencyItem { Id = "Problematic2" };
             var dependenciesToAnalyze = new List<DependencyItem>();
             var expectedResult = "Matching depdendencies 2";
-            var _ian = new Mock<IAnalyzer>();
+            var analyzerMock = new Mock<IAnalyzer>();
             // The setup is keyed to dependenciesToAnalyze alone, so the result is the same
             // whatever other items exist.
-            _ian.Setup(x => x.AnalyzeDependencies(dependenciesToAnalyze))
+            analyzerMock.Setup(x => x.AnalyzeDependencies(dependenciesToAnalyze))
                 .Returns(new AnalysisResult() { OperationSuccessful = true, ResultText = expectedResult });
 
             // Act
-            var result = _ian.Object.AnalyzeDependencies(dependenciesToAnalyze);
+            var result = analyzerMock.Object.AnalyzeDependencies(dependenciesToAnalyze);
 
             // Assert
             Assert.True(result.OperationSuccessful);
@@ -76,14 +76,14 @@ namespace Janus.Tests.Analyzers
         {
             // Assemble
             var dependenciesToAnalyze = new List<DependencyItem>();
-            var _ian = new Mock<IAnalyzer>();
+            var analyzerMock = new Mock<IAnalyzer>();
             // OperationSuccessful is set explicitly so the false case does not rest on the
             // property's default value.
-            _ian.Setup(x => x.AnalyzeDependencies(dependenciesToAnalyze))
+            analyzerMock.Setup(x => x.AnalyzeDependencies(dependenciesToAnalyze))
                 .Returns(new AnalysisResult() { OperationSuccessful = false });
 
             // Act
-            var result = _ian.Object.AnalyzeDependencies(dependenciesToAnalyze);
+            var result = analyzerMock.Object.AnalyzeDependencies(dependenciesToAnalyze);
 
             // Assert
             Assert.False(result.OperationSuccessful);

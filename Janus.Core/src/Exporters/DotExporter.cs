@@ -131,8 +131,8 @@ namespace Janus.Core.Exporters
         {
             var result = new GenericResult<DotGraph>();
 
-            var proccessRes = ProcessDependencies(dependencies, true);
-            AddDependenciesToGraph(graph, proccessRes.Item1, proccessRes.Item2);
+            var processRes = ProcessDependencies(dependencies, true);
+            AddDependenciesToGraph(graph, processRes.Item1, processRes.Item2);
 
             result.OperationSuccessful = true;
             result.Result = graph;
